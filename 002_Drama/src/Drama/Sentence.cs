@@ -72,7 +72,7 @@ public class Sentence : IFact {
 
 		public Sentence sentence = null;
 
-		public List<IMeta> actors { get {
+		public IList<IMeta> actors { get {
 			return (actor as IMeta).AsGroup(); } }
 
 		public char mode = ' ';
@@ -714,7 +714,7 @@ public class Sentence : IFact {
 		gate.AddClass(typeof(Sentence), (x,o,d) => {
 			// The loader builds an empty sentence and then fills the listed fields, including
 			// private flag lists and known.
-			if (o == PersistOp.Empty) return new Sentence();
+			if (o == PersistOp.Create) return new Sentence();
 			return d;
 		}, "plot,key,blocking,ignore,forget,fields,subject_index,parent_fact,"
 		+	"pattern,template,tail,break_before,break_after,reset_before,"

@@ -157,7 +157,7 @@ public class TypeElement : PrologElement, ICondition
            if (t!=null) InheritDetails(t);
            if (flag!='*') nl.Add(k);
          }
-       SetDetailList("kinds",nl);
+       this.SetDetailList("kinds",nl);
      }
      return this;
    }
@@ -167,7 +167,7 @@ public class TypeElement : PrologElement, ICondition
    /// names are skipped silently.
    /// </summary>
    public virtual TypeElement AddKinds(string kinds, char flag=' ')
-   { if (flag=='-') UnionDetail("kinds",kinds);
+   { if (flag=='-') this.UnionDetail("kinds",kinds);
      else
        foreach(var k in kinds.Split(','))
          if(!this.kinds.Contains(k))
@@ -179,7 +179,7 @@ public class TypeElement : PrologElement, ICondition
 
    public bool IsKind(string kind)
    { if (kind == type) return true;
-     return IsDetail("kinds",kind);
+     return this.IsDetail("kinds",kind);
    }
   
    public bool IsAnyKind(string kinds, char sep = ',')
@@ -203,7 +203,7 @@ public class TypeElement : PrologElement, ICondition
    }
 
    public TypeElement Abstract()
-   { SetDetailBool("abstract", true);
+   { this.SetDetailBool("abstract", true);
      return this;
    }
 

@@ -45,7 +45,7 @@ namespace Engine
         /// Scheme 1 gives grey by averaging; 2 mixes half colour with half grey; 0 applies a sepia
         /// matrix; any other value returns c unchanged. Alpha is always kept.
         /// </summary>
-        public static Color Sat(Color c)
+        public static Color Sat(this Color c)
         {
             int scheme = Scheme;
             if (scheme == 1)

@@ -37,22 +37,22 @@ namespace Engine {
         public static T RndSafe<T>(System.Random rnd, T[] list) where T : class { return (list == null || list.Length == 0) ? null : list[Rnd(rnd, 0, list.Length - 1)]; }
         public static T Rnd<T>(System.Random rnd, System.Collections.Generic.List<T> list) { return list[Rnd(rnd, 0, list.Count - 1)]; }
         public static T Rnd<T>(System.Random rnd, T[] list) { return list[Rnd(rnd, 0, list.Length - 1)]; }
-        public static T RndSafe<T>(System.Collections.Generic.List<T> list) where T : class { return (list == null || list.Count == 0) ? null : list[Rnd(rnd, 0, list.Count - 1)]; }
+        public static T RndSafe<T>(this System.Collections.Generic.List<T> list) where T : class { return (list == null || list.Count == 0) ? null : list[Rnd(rnd, 0, list.Count - 1)]; }
         public static T Rnd<T>(System.Collections.Generic.List<T> list) { return list[Rnd(rnd, 0, list.Count - 1)]; }
-        public static T RndSafe<T>(T[] list) where T : class { return (list == null || list.Length == 0) ? null : list[Rnd(rnd, 0, list.Length - 1)]; }
+        public static T RndSafe<T>(this T[] list) where T : class { return (list == null || list.Length == 0) ? null : list[Rnd(rnd, 0, list.Length - 1)]; }
         public static T Rnd<T>(T[] list) { return list[Rnd(rnd, 0, list.Length - 1)]; }
 
-        public static System.Collections.Generic.List<T> RndFloat<T>(System.Collections.Generic.List<T> list, float cnt, T exclude) {
+        public static System.Collections.Generic.List<T> RndFloat<T>(this System.Collections.Generic.List<T> list, float cnt, T exclude) {
             var ll = new System.Collections.Generic.List<T>();
             ll.Add(exclude);
             return RndFloat(list, cnt, ll);
         }
-        public static System.Collections.Generic.List<T> RndCount<T>(System.Collections.Generic.List<T> list, int cnt, T exclude) {
+        public static System.Collections.Generic.List<T> RndCount<T>(this System.Collections.Generic.List<T> list, int cnt, T exclude) {
             var ll = new System.Collections.Generic.List<T>();
             ll.Add(exclude);
             return RndCount(list, cnt, ll);
         }
-        public static System.Collections.Generic.List<T> RndFloat<T>(System.Collections.Generic.List<T> list, float cnt, System.Collections.Generic.List<T> exclude = null) {
+        public static System.Collections.Generic.List<T> RndFloat<T>(this System.Collections.Generic.List<T> list, float cnt, System.Collections.Generic.List<T> exclude = null) {
 
             // cnt is a fraction of the list size, truncated. For example, 0.5 of 7 items picks 3.
             return RndCount(list, (int)(cnt * list.Count), exclude);
@@ -61,7 +61,7 @@ namespace Engine {
         /// Picks without repetition. The result can be shorter than cnt when too few items remain
         /// after exclusion. A null or empty list, or cnt &lt;= 0, gives an empty list.
         /// </summary>
-        public static System.Collections.Generic.List<T> RndCount<T>(System.Collections.Generic.List<T> list, int cnt, System.Collections.Generic.List<T> exclude = null) {
+        public static System.Collections.Generic.List<T> RndCount<T>(this System.Collections.Generic.List<T> list, int cnt, System.Collections.Generic.List<T> exclude = null) {
             var res = new System.Collections.Generic.List<T>();
             if (cnt <= 0) return res;
             if (list != null && list.Count > 0) {

@@ -20,7 +20,7 @@ namespace Engine
 		public static Font DC;
 		public static Font DC0;
 
-		public static string NL = Environment.NewLine;
+		public static string NL = System.Environment.NewLine;
 
 		public static Font Font04B = new Font(FontFamily.GenericMonospace,4.0f,FontStyle.Bold);
 		public static Font Font04 = new Font(FontFamily.GenericMonospace,4.0f);

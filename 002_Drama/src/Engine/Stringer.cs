@@ -147,7 +147,7 @@ namespace Engine
 		/// Each ldlim..rdlim span is replaced by map of its inner text; with '{','}', "a{b}c" gives
 		/// "a" + map("b") + "c".
 		/// </summary>
-		public static string Parse (string input, char ldlim, char rdlim, Func<string,string> map, bool tst = true)
+		public static string Parse (this string input, char ldlim, char rdlim, Func<string,string> map, bool tst = true)
 		{
 			string result = "";
 			while (input.Length > 0) {
@@ -179,7 +179,7 @@ namespace Engine
 			string[] spl = i.Split(sep);
 			return spl[0];
 		}
-		public static string RightOf (string i, char sep) {
+		public static string RightOf (this string i, char sep) {
 			int n = i.IndexOf(sep);
 			if (n >= 0) return i.Substring(n+1);
 			return i;

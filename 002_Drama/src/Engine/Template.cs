@@ -96,7 +96,7 @@ namespace Engine
 
         public static Template RndWord(string w)
         {
-            var word = Template.Word(w);
+            var word = Engine.Template.Word(w);
             if (!word.abstr) return word;
             return RndVar(word.word);
         }

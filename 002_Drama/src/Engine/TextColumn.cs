@@ -96,7 +96,7 @@ namespace Engine
         /// This overload always registers the click function, with no null check, unlike the Object
         /// overloads.
         /// </summary>
-        public void FillLine(Color col, int w, int h, FClick o)
+        public void FillLine(Color col, int w, int h, Core.FClick o)
         {
             g.FillRectangle(Drawing.SatBrush(col), left, position, w, h);
             g.SurfaceRectangleFunc(o, left, position, w, h);
@@ -108,7 +108,7 @@ namespace Engine
             if (o != null) g.SurfaceRectangle(o, right - w, position, w, h);
         }
 
-        public void FillLineR(Color col, int w, int h, FClick o)
+        public void FillLineR(Color col, int w, int h, Core.FClick o)
         {
             g.FillRectangle(Drawing.SatBrush(col), right - w, position, w, h);
             g.SurfaceRectangleFunc(o, right - w, position, w, h);
@@ -120,7 +120,7 @@ namespace Engine
             if (o != null) g.SurfaceRectangle(o, left, position, width, h);
         }
 
-        public void FillLine(Color col, int h, FClick o)
+        public void FillLine(Color col, int h, Core.FClick o)
         {
             g.FillRectangle(Drawing.SatBrush(col), left, position, width, h);
             g.SurfaceRectangleFunc(o, left, position, width, h);
@@ -238,12 +238,12 @@ namespace Engine
             position += height;
         }
 
-        public void FuncLine(FClick clk) { FuncLine(clk, autoline); }
+        public void FuncLine(Core.FClick clk) { FuncLine(clk, autoline); }
         /// <summary>
         /// The area sits above the cursor, so this attaches a click to the line just written rather
         /// than the next one.
         /// </summary>
-        public void FuncLine(FClick clk, int height)
+        public void FuncLine(Core.FClick clk, int height)
         { g.SurfaceRectangleFunc(clk, left, position - height, width, height); }
 
         public void ImageLine(Bitmap bmp)
