@@ -77,7 +77,7 @@ namespace Engine {
 			
 			layout = Layout.Layout(out comw, out comh);
 			
-			Screen.GetWorkingArea(new System.Drawing.Point());
+			System.Windows.Forms.Screen.GetWorkingArea(new System.Drawing.Point());
 			
 			fullscreen = FullScreen;
 		}

@@ -100,6 +100,7 @@ namespace Environment
 		public int case_victory;
 		internal CaseFile storyfile;
 		public bool sleepy;
+		public Commands.Option command;
 		
 		public Supernatural cursed;
 		public string curse;
@@ -315,7 +316,7 @@ namespace Environment
 			// Clearing name means only the first reply in a round addresses the speaker by name.
 			string nm=to.name; name=false; return Sentence.Parse("[$Sure *, I'll tag along|Yeah I'm coming, *|Wait for me, *|Here I am, *|Sure *, I'll be right along]!",nm);
 		}
-		public string Idle( string i, Avatar oth )
+		public string Idle( string i, Avatar oth = null )
 		{	string set="";
 			switch(i)
 			{	case "cig": set=Sentence.Parse("[$I am going|Going] [$out for|for] a [$fag|cigarette|smoke]."); busy=Rand.Rnd(5,10); busy_report="taking a break"; break;

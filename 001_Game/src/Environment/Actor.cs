@@ -290,7 +290,7 @@ public Creature Spawn (string cre) {
 		}
 		if (!ns ) {
 			var ev = Library.EvidenceFactory.NewEvidence (
-				kind:"site", type:"death site");
+				typ:"site", nam:"death site");
 			ev.AddIdentityTrace (this, "victim");
 			ev.icon.bitmap = Sprites.Bitmap ( "murder") ;
 			death_scene = ev;
@@ -309,7 +309,7 @@ public Creature Spawn (string cre) {
 		if (mutual) a.hates.Add (this);
 	}
 	#region relationships
-	public bool invisible {get {return DetailBool ("invisible");} set {SetDetailBool ("invisible", value);}}
+	public bool invisible {get {return this.DetailBool ("invisible");} set {this.SetDetailBool ("invisible", value);}}
 	public IEnumerable <Actor> contacts {get {var lst = new List <Actor> (); lst.SetAdd (associates) ; lst.SetAdd (neighbours); return lst;}}
 	public IEnumerable <Actor> neighbours {get {return new List <Actor> (workplace.workplace.Where (a => a != this));}}
 	public IList <string> active_story_flags {get {return story_plots.Where (v => v.Value.Count > 0).Select (v => v.Key).ToList ();}}
@@ -473,7 +473,7 @@ void CreateFingerprint () {
 		g.DrawImage ( Sprites.FingerPrints, new Rectangle (0, 0, 48, 64), new Rectangle (Rand.Rnd (0,  Sprites.FingerPrints.Width - 48 ), Rand.Rnd (0, Sprites.FingerPrints.Height - 64), 48, 64), GraphicsUnit.Pixel);
 		g.DrawImageMask ( Sprites.FingerMask, 0, 0, Color.Magenta);
 	}
-	fingerprint.ImageTransparent ();
+	SpriteLib.ImageTransparent (fingerprint);
 }
 
 void CreateFootprint () {
@@ -515,7 +515,7 @@ void CreateFootprint () {
 		g.DrawImage (toe2, new Rectangle (25, 0, 30, 75));
 	}
 
-	footprint.ImageTransparent ();
+	SpriteLib.ImageTransparent (footprint);
 }
 
 public void Cap () {
@@ -795,7 +795,7 @@ internal Flask MonsterSample (string bltype, string blname, Challenge typ = null
 	}
 #endregion info-desc
 
-bool IsActiveLemonade (KeyValuePair <TypeElement, List <string>> l) {return Script.Valid (l.Key) && l.Value.Any (mm);}
+bool IsActiveLemonade (KeyValuePair <TypeElement, List <string>> l) {return Script.Valid (l.Key) && l.Value.Any (story_flags.Contains);}
 }
 
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Game;
 using Library;
-using Utility;
 
 namespace Environment
 {
@@ -49,7 +48,7 @@ namespace Environment
             DrawEncounter(encounter);
             last_encounter = encounter;
 
-            DrawHistory(encounter);
+            DrawHistory(encounter, false);
             content = position;
 
             DrawEvidence(encounter);

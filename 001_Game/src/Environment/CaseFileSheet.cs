@@ -4,8 +4,7 @@ using Drama;
 using Engine;
 using static Engine.Core;
 using Game;
-using Game.Sprites;
-using WulfrikLib;
+using static Game.Sprites;
 
 namespace Environment
 {

@@ -6,6 +6,9 @@ using Library;
 using Game;
 using Engine;
 using Drama;
+using static Engine.FancyText;
+using static Engine.Drawing;
+using static Engine.Core;
 
 namespace Environment
 {

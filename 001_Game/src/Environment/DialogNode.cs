@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using Engine;
 using Game;
 using Library;
-using Resources;
 
 namespace Environment
 {

@@ -8,7 +8,6 @@ using Engine;
 using Game;
 using Library;
 using Meta;
-using Content;
 
 namespace Environment {
 

@@ -5,7 +5,7 @@ using System.Linq;
 using Adventure;
 using Drama;
 using Engine;
-using Engine.Core;
+using static Engine.Core;
 using Game;
 using Library;
 

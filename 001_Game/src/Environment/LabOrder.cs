@@ -8,7 +8,6 @@ using Drama;
 using Engine;
 using Game;
 using Library;
-using Predicates;
 
 namespace Environment
 {

@@ -8,7 +8,6 @@ using Engine;
 using Game;
 using Library;
 using Drama;
-using Predicates;
 
 namespace Environment
 {
@@ -93,7 +92,7 @@ namespace Environment
                         {
                             TextLine(file.title.CapitalizeAll(), Color.White, Color.Black);
                             position += 5;
-                            DrawStory(file, ref headline, grammar);
+                            DrawStory(file, ref headline, grammar, false);
                         }
                     }
             }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Engine;
 using Adventure;
 using Drama;
-using Storyteller;
+using static Environment.Storyteller;
 using Game;
 
 namespace Environment
@@ -35,7 +35,7 @@ namespace Environment
 		
 		// if e is a person, its casting
 		
-		public Actor prototype;
+		public Storyteller.Actor prototype;
 		
 		
 		public Casting casting;

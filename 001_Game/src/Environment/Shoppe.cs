@@ -4,9 +4,8 @@ using System.Drawing;
 using System.Linq;
 using Drama;
 using Library;
-using Library.Challenge;
+using static Library.Challenge;
 using Engine;
-using Drama.Response;
 
 namespace Environment
 {

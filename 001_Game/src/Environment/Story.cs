@@ -141,9 +141,9 @@ namespace Environment {
 			}
 			return false;
 		}
-		public void Disable(string w) {
+		public void Disable(string w=null) {
 			foreach (var m in Index)
-			if (!m.disabled&&m.future.Is(w)) m.disabled=true;
+			if (!m.disabled&&(w==null||m.future.Is(w))) m.disabled=true;
 		}
 		public void Enable(string w) {
 			foreach (var m in Index)

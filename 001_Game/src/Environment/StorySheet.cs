@@ -3,12 +3,10 @@ using System.Linq;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using Agents;
 using Drama;
 using Engine;
 using Game;
 using Library;
-using Predicates;
 
 namespace Environment
 {
@@ -45,7 +43,7 @@ namespace Environment
                 // Entries without an encounter get a gray banner, and clicking them sets
                 // GUI.ViewInfo to null.
                 Color b = l.encounter == null ? Color.Gray : l.encounter.banner;
-                TextLine(l.title.Capitalize(), Color.White, b, action: l.NewClickAction(a => { GUI.ViewInfo = (a.obj as LogEntry).encounter; return true;  }));
+                TextLine(l.title.Capitalize(), Color.White, b, o: l.NewClickAction(a => { GUI.ViewInfo = (a.obj as LogEntry).encounter; return true;  }));
                 position += 2;
                 string t = "";
                 // Text fragments are joined with spaces, then wrapped at 42 characters.

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 
 using Drama;
+using Engine;
 
 namespace Environment
 {

@@ -7,8 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using Engine;
 using Game;
-using Game.Environment;
-using Game.Library;
+using Environment;
+using Library;
 
 namespace Game
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Engine;
 using NAudio.CoreAudioApi;
-using Resources;
 using Library;
 using Environment;
 using Cmd = Library.Commands;

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using Engine;
+using Environment;
 using Library;
 using Game;
 
@@ -70,7 +71,7 @@ namespace Game {
     public Booklet () : base () {
       // Each booklet gets a 44 by 60 backing sheet in a random paper colour that routes clicks to
       // the booklet.
-      back = new Leaflet (Engine.LeafletStyle.plain, Engine.LeafletFrame.none);
+      back = new Leaflet (Engine.LeafletStyle.plain, Engine.LeafletFrame.None);
       back.w = 44;
       back.h = 60;
       back.c0 = Rand.Rnd (Leaflet.ColPaper);
@@ -234,7 +235,7 @@ namespace Game {
           var loc = World.Grid [p, q];
           if (loc != null) {
             var sl = loc.special;
-            var ml = loc.marker;
+            LocMarker ml = loc.marker;
             if (sl != null) {
               // Dashed specials are drawn beside the marker. Other specials replace it.
               if (sl.leaflet.style == LeafletStyle.dashed1) 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Drawing;
 
 using Engine;
+using Drama;
 
 
 namespace Game {

@@ -5,7 +5,6 @@ using Engine;
 using Drama;
 using Environment;
 using Adventure;
-using Adventure.Services;
 using Library;
 namespace Game
 {

@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using Drama;
 using Library;
 using Engine;
-using Media;
-using Construct;
-using Engine.Essentials;
 using Adventure;
 
 namespace Game

@@ -6,12 +6,8 @@ using System.Windows.Forms;
 using Drama;
 using Library;
 using Engine;
-using Media;
-using Construct;
-using Engine.Essentials;
 using Adventure;
 using Environment;
-using UTIL;
 
 namespace Game
 {

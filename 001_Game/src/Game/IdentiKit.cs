@@ -5,11 +5,7 @@ using System.Windows.Forms;
 using Drama;
 using Library;
 using Engine;
-using Media;
-using Construct;
-using Engine.Essentials;
 using Adventure;
-using UTIL;
 
 namespace Game
 {

@@ -9,14 +9,11 @@ using Color = System.Drawing.Color;
 using Pens = System.Drawing.Pens;
 using Brushes = System.Drawing.Brushes;
 using Rectangle = System.Drawing.Rectangle;
-using Resources = DailyChthonicle.Properties.Resources;
 using Button = System.Windows.Forms.Button;
 
-using WulfLib;
 using Engine;
-using Engine.Core;
+using static Engine.Core;
 using Meta;
-using Meta.Dream;
 using Environment;
 
 namespace Game
@@ -130,7 +127,7 @@ namespace Game
 						// 630,230 plus jitter, in 0.6-scaled units.
 						x+=90*j+450;
 						y+=110*i+120;
-						ava.storyfile.Draw(g,x,y,0,1,captioned:true);
+						ava.storyfile.Draw(g,x,y,0,1,drawfull:true);
 						Drawing.DrawPin(g,x,y,ava.color,8,true);
 			}	}
 				g.Restore(glass);

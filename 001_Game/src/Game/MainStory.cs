@@ -1,5 +1,6 @@
 using Engine;
 using Drama;
+using Adventure;
 using Environment;
 
 using Role = Drama.Role;

@@ -5,7 +5,6 @@ using Drama;
 using Library;
 using Engine;
 using System;
-using Engine.Matter;
 using System.Drawing;
 using Engine;
 using Environment;
@@ -672,7 +671,7 @@ namespace Game
 					at.special.rot += 90f;
 					leaflet.text = new FancyText(null);
 					leaflet.text.AddLine(at.name, 40).font = FancyText.Font2;
-					System.Drawing.Font font2 = Rand.Rnd(FancyText.SSerif1);
+					System.Drawing.Font font2 = FancyText.SSerif1;
 					if (_parade != null)
 					{
 						leaflet.text.AddLine(parade.name.Replace(" parade", ""), font2, leaflet.wb);

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Engine;
-using Resources;
-using GUI = Resources.GUI;
 using Cmd = Library.Commands;
 
 using Environment;

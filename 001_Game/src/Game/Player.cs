@@ -21,6 +21,20 @@ namespace Game
         public static bool snoozing { get { return home > 0; } }
 
         /// <summary>
+        /// Away from the phone while snoozing at home.
+        /// </summary>
+        public static bool away { get { return snoozing; } }
+
+        /// <summary>
+        /// With wake set, a snooze ends at once. Returns whether the player still snoozes.
+        /// </summary>
+        public static bool CheckSnooze(bool wake)
+        {
+            if (wake) home = 0;
+            return snoozing;
+        }
+
+        /// <summary>
         /// Rebuilds screen state after a save loads. stg is a value produced by Stage.
         /// </summary>
         public static void Restore(Persistor.Context ctx, string stg)

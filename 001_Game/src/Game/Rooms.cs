@@ -7,7 +7,7 @@ using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using Point = System.Drawing.Point;
 using Engine;
-using Engine.Core;
+using static Engine.Core;
 using Environment;
 
 namespace Game

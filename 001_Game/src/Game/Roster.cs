@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Environment;
 using Drama;
+using Engine;
 
 using Adventure;
 using Meta;

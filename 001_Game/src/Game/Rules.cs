@@ -40,5 +40,7 @@ namespace Game
 		Cabinet,
 		LabDevice,
 		Max,
+		// The street; no room of its own, so it stays past Max.
+		Outside,
 	}
 }

@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Adventure;
 using Drama;
-using GUI;
+using static Game.GUI;
 using Engine;
 using Environment;
 using Library;
@@ -159,9 +159,9 @@ namespace Game {
         static object op_bitmap(Persistor.Context ctx, PersistOp op, object obj) {
             switch (op) {
                 // Alloc returns an empty Pic, and the load case below fills in its bitmap.
-                case PersistOp.alloc:
+                case PersistOp.Create:
                     return new Pic();
-                case PersistOp.save: {
+                case PersistOp.Save: {
                         Pic pic = obj as Pic;
                         // A bitmap known to the sprite library is stored by name only. Any other
                         // bitmap is stored as width, height and every pixel, row by row. For
@@ -179,7 +179,7 @@ namespace Game {
                         }
                     }
                     break;
-                case PersistOp.load: {
+                case PersistOp.Load: {
                         Pic pic = obj as Pic;
                         string name;
                         ctx.Load(out name);
@@ -208,18 +208,18 @@ namespace Game {
 
         static object op_grid(Persistor.Context ctx, PersistOp op, object obj) {
             switch (op) {
-                case PersistOp.alloc:
+                case PersistOp.Create:
                     // The grid is always 3x3. Both save and load walk x outer, y inner, 9 cells in
                     // total, so the two loops must keep the same order.
                     return new Location[3, 3];
-                case PersistOp.load: {
+                case PersistOp.Load: {
                         Location[,] grid = obj as Location[,];
                         for (int x = 0; x < 3; x++)
                             for (int y = 0; y < 3; y++)
                                 grid[x, y] = ctx.Load<Location>();
                     }
                     break;
-                case PersistOp.save: {
+                case PersistOp.Save: {
                         Location[,] grid = obj as Location[,];
                         for (int x = 0; x < 3; x++)
                             for (int y = 0; y < 3; y++)
@@ -232,18 +232,18 @@ namespace Game {
 
         static object op_flasks(Persistor.Context ctx, PersistOp op, object obj) {
             switch (op) {
-                case PersistOp.alloc:
+                case PersistOp.Create:
                     // The rack is always 3 by 10. Both directions walk x outer, y inner over 30
                     // slots in the same order.
                     return new Flask[3, 10];
-                case PersistOp.load: {
+                case PersistOp.Load: {
                         Flask[,] grid = obj as Flask[,];
                         for (int x = 0; x < 3; x++)
                             for (int y = 0; y < 10; y++)
                                 grid[x, y] = ctx.Load<Flask>();
                     }
                     break;
-                case PersistOp.save: {
+                case PersistOp.Save: {
                         Flask[,] grid = obj as Flask[,];
                         for (int x = 0; x < 3; x++)
                             for (int y = 0; y < 10; y++)

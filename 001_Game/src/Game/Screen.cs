@@ -4,16 +4,12 @@ using System.Linq;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Engine;
-using Engine.Core;
+using static Engine.Core;
 using Environment;
-using Duel;
 
 namespace Game
 {
-	using NaudioVis;
 	using Library;
-	using Core;
-	using Street;
 
 	/// <summary>
 	/// Main screen: Update advances the world, and Draw rebuilds every panel and click region from
@@ -838,7 +834,7 @@ namespace Game
 
 		public void StartTravel()
 		{
-			SetScene(new Zoom());
+			SetScene(new Street.Zoom());
 		}
 
 		public void Init()

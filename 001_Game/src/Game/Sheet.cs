@@ -1,7 +1,6 @@
 using Engine;
 using Adventure;
 using Meta;
-using Meta.Dream;
 using Environment;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using Pens=System.Drawing.Pens;
 using Brushes=System.Drawing.Brushes;
 using Color=System.Drawing.Color;
 using Drama;
-using Mem=Meta.Memory;
 using Game;
 
 namespace Game

@@ -4,12 +4,12 @@ using System.ComponentModel.Design;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using Microsoft.Win32.SafeHandles;
-using Game.Library;
-using Game.Environment;
-using Game.GUI;
-using Game.Engine;
-using Game.Drama;
-using Game.Adventure;
+using Library;
+using Environment;
+using static Game.GUI;
+using Engine;
+using Drama;
+using Adventure;
 
 namespace Game
 {
@@ -571,7 +571,7 @@ namespace Game
 			}
 			return false;
 		}
-		public static void Summon(Game.Library.Supernatural sup)
+		public static void Summon(Library.Supernatural sup)
 		{
 			// A supernatural sits on only one marker. It is removed everywhere before being
 			// attached here, and any supernatural it displaces goes back on the stack.

@@ -1431,7 +1431,7 @@ namespace Game
 				{
 					LocStack.Remove(choice);
 					AddLocation(choice);
-					Barrier.New(choice, Rand.Rnd(0,2));
+					Library.Barrier.New(choice, Rand.Rnd(0,2));
 				}
 			}
 
@@ -1447,7 +1447,7 @@ namespace Game
 			// give 7.
 			Factions = Tagged.Keys.Compendium(t => Tagged[t].Sum(a => 1 + a.power));
 			
-			Gangs = Library.Mythos.Roles(Scenario.Default("gangs", "gang+encounter")).Compendium(t => { return t.Power; });
+			Gangs = Library.Mythos.Roles(Scenario.Default("gangs", "gang+encounter")).Compendium(t => { return t.DetailAsInt("power", 0); });
 			Gangs.Keys.Run(g => 
 			{
 				// The Tagged indexer throws if a gang names a tag that isn't a LemonadeFlags key.
@@ -1930,7 +1930,7 @@ namespace Game
         /// sentences appear, and unless full ignored ones are dropped. Without fa, a sentence whose
         /// parent is known is skipped.
         /// </summary>
-        static internal string Writeup(List<Sentence> f, Grammar gr, bool full, Actor act = null, bool pron = false, bool fa = false)
+        static internal string Writeup(List<Sentence> f, Grammar gr, bool full = true, Actor act = null, bool pron = false, bool fa = false)
         {
             var all = full;
             var pronom = pron;

@@ -275,6 +275,14 @@ public class Challenge: IEncounter {
 		return res;
 	}
 
+	static public Challenge NewGang(Location at, Actor l, TypeElement g) {
+		var res = new Challenge { name = g.type, gang = g, leader = l };
+		if (Scenario.TroubleMutates(g))
+			Trouble.ApplyMutations(res);
+		res.InitPhoto(at);
+		return res;
+	}
+
 	static public Challenge New(Location at, Barrier r) {
 		var res = new Challenge { name = "magic vortex", barrier = r };
 		r.Mutate(res);

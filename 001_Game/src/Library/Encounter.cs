@@ -8,6 +8,15 @@ using System.Linq;
 
 namespace Library
 {
+  /// <summary>
+  /// The levels of a Death: 0 is a suicide, 1 a suicide or murder, 2 a murder, and mayhem a
+  /// maimed body.
+  /// </summary>
+  public static class Checks
+  {
+    public const int mayhem = 3;
+  }
+
   public class Death
   {
     public string killed;
@@ -257,6 +266,14 @@ namespace Library
     {
       if (loc != null) return q_i(loc.marker.challenge);
       return null;
+    }
+
+    public IList<Quest> quests {
+      get {
+        // Uses the trouble's own "quests", then the chapter's "trouble quests", then "generic
+        // quest".
+        return Quest.Quests (tmpl.Detail ("quests") ?? (Scenario.Chapter ("trouble quests") ?? "generic quest"));
+      }
     }
 
 

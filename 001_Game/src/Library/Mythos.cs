@@ -62,7 +62,7 @@ namespace Library
       // Each type first names itself as its defining roletype.
       TypeRole t = TypeElement.NewType<TypeRole>(type, kind);
       AllKinds.Add(t);
-      t.SetDetail("roletype", type, defining: '*');
+      t.SetDetail("roletype", type, flag: '*');
       // With nopub set, no public role is stored. A hidden type takes its kind's public role; any
       // other type uses its own name.
       if (!nopub)
@@ -92,9 +92,9 @@ namespace Library
         pr = bt.Detail("public role");
       ct.AddKinds(t2, ' ');
       // This overrides the "t1&t2" roletype that NewType just set.
-      ct.SetDetail("roletype", t1, defining: '*');
+      ct.SetDetail("roletype", t1, flag: '*');
       if (pr != null)
-        ct.SetDetail("public role", pr, defining: '*');
+        ct.SetDetail("public role", pr, flag: '*');
 
       // t1's kinds are filled first, so where both sides share a kind, t1 defines it.
       foreach (string k in ct.kind.kinds)

@@ -121,7 +121,7 @@ namespace Library {
 
     public static IList<Quest> Condition {
       get {
-        return Quest.Order (Chapter ("conditions"));
+        return Quest.Quests (Chapter ("conditions"));
       }
     }
 

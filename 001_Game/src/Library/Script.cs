@@ -69,7 +69,7 @@ namespace Library
         public string name { get { return tmpl.type; } }
 
         public Challenge quest_challenge { get { return quest==null ? null : quest.marker.challenge; } }
-        public Bitmap quest_image { get { return quest_image_for(quest_challenge) ?? quest_image_for(Scenario.NextQuest); } }
+        public Bitmap quest_image { get { return q_i(quest_challenge) ?? q_i(Scenario.NextQuest); } }
 
         // ------------------------------------
 

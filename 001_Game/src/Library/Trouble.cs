@@ -10,7 +10,6 @@ using Game;
 using Drawing = System.Drawing;
 
 using Environment;
-using Challenge;
 
 namespace Library {
   /// <summary>
@@ -141,14 +140,6 @@ namespace Library {
             return r;
         }
         return null;
-      }
-    }
-
-    public IList<Quest> quests {
-      get {
-        // Uses the trouble's own "quests", then the chapter's "trouble quests", then "generic
-        // quest".
-        return Quest.Quests (tmpl.Detail ("quests") ?? (Scenario.Chapter ("trouble quests") ?? "generic quest"));
       }
     }
 
@@ -303,6 +294,17 @@ namespace Library {
     public static IList<string> Mutations {
       get {
         return Bad.Gather(t => t.monsters).Distinct().ToList();
+      }
+    }
+
+    /// <summary>
+    /// Gives the challenge each monster ability of the bad troubles, as a mutation.
+    /// </summary>
+    public static void ApplyMutations (Challenge c) {
+      foreach (var m in Mutations) {
+        var ability = Ability.Index.Get (m);
+        if (ability != null)
+          c.Apply (ability, true);
       }
     }
 

@@ -17,7 +17,7 @@ namespace Library
     {
       get { return Detail("public role"); }
       // Stored as a defining detail ('*').
-      set { SetDetail("public role", value, defining: '*'); }
+      set { SetDetail("public role", value, flag: '*'); }
     }
 
     public TypeRole SetPublicRole(string pr)

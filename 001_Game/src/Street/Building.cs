@@ -403,7 +403,7 @@ namespace Street
                     c.type = s.type;
                     c.lit = Engine.Rand.Chance(1);
                     c.room = true;
-                    locs.Add(c);
+                    this.locs.Add(c);
 
                     // l starts at the front. This links street, then ground stairs, then each
                     // higher staircase, all by 'n'.

@@ -4,7 +4,7 @@ using System.Linq;
 using Engine;
 
 namespace Drama
-{ public class Plot : Role, IReality
+{ public class Plot : Role, IReality, IEvent
 {	new public Plot past { get{return base.past as Plot;} }
 	new public Plot root { get{return base.root as Plot;} }
 	

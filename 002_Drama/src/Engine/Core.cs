@@ -92,7 +92,7 @@ namespace Engine
             }
         }
 
-        public static ClickAction NewClickAction(object o, ClickAction.HandleClick act)
+        public static ClickAction NewClickAction(this object o, ClickAction.HandleClick act)
         {
             return new ClickAction(o, act);
         }

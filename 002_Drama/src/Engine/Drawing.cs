@@ -39,9 +39,9 @@ namespace Engine
             return y;
         }
 
-        public static void DrawPin(Graphics g, int leafx, int leafy, Color color, int size = 8, bool sh = true)
+        public static void DrawPin(this Graphics g, int leafx, int leafy, Color color, int size = 8, bool pin = true)
         {
-            if (sh)
+            if (pin)
             {
                 g.FillEllipse(Brush(150, 0, 0, 0), leafx - (size / 2), leafy - (size / 4), size, size);
             }
@@ -51,7 +51,7 @@ namespace Engine
             g.DrawEllipse(Pens.Black, leafx - (size * 3 / 4), leafy - (size / 2), size, size);
         }
 
-        public static void DrawPin(Graphics g, int x, int y, bool sh = true)
+        public static void DrawPin(this Graphics g, int x, int y, bool sh = true)
         {
             if (sh)
             {

@@ -14,5 +14,7 @@ namespace Engine
         Prepogib = 3,
         TrueRound = 4,
         None = 5,
+        // Frames that the game names and that draw as a plain border.
+        Top, clear, Paper, Simple, Slash, Small, A4,
     }
 }

@@ -15,5 +15,7 @@ namespace Engine
         Leaf = 3,
         Audio = 4,
         Last = 4,
+        // Styles that the game names and that draw as plain paper.
+        HandWriting, PureEvidence, None, character, Folded, Info, plain, Plain, char_sheet, dashed1,
     }
 }
