@@ -32,7 +32,16 @@ namespace Game
             // device keeps running, so later sounds start without a restart.
             mixer.ReadFully = true;
             this.volmix = new VolumeSampleProvider(mixer);
-            outputDevice.Init(this.volmix);
+            try
+            {
+                outputDevice.Init(this.volmix);
+            }
+            catch (DllNotFoundException)
+            {
+                // No winmm.dll (Mono on Linux): the silent stand-in takes the device's place.
+                this.outputDevice = new SilentWavePlayer();
+                outputDevice.Init(this.volmix);
+            }
             outputDevice.Play();
         }
 

@@ -203,7 +203,7 @@ public class TypeElement : PrologElement, ICondition
    }
 
    public TypeElement Abstract()
-   { this.SetDetailBool("abstract", true);
+   { this.SetDetailBool("abstract", true, '*');
      return this;
    }
 
