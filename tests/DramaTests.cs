@@ -12,11 +12,12 @@ public class DramaTests
         Global.NewType = (t, s, nopub) => TypeElement.NewType<TypeElement>(t, s);
         var parser = new Parser();
         parser.Parse("A test_thing is a word. test_thing is abstract. A test_ghoul is a test_thing.");
+        parser.Parse("A test night thing is a word. A test_ghoul is a test night thing.");
         parser.Parse("\"grey\" is test_ghoul's colour.");
         parser.Compile(new Lexicon());
 
         var ghoul = TypeElement.Types["test_ghoul"];
-        Assert.True(ghoul.IsKind("test_thing"));
+        Assert.True(ghoul.IsKind("test_thing") && ghoul.IsKind("test night thing"));
         Assert.Equal("grey", ghoul.Detail("colour"));
         Assert.Equal(new[] { ghoul }, TypeElement.AbstractFilter(TypeElement.CollectTypes("test_thing")));
     }

@@ -830,6 +830,9 @@ namespace Game
 			
 			Core.Surface = new ClickableSurface(700, 500);
 			
+			// libgdiplus (Mono) cannot measure fonts loaded from memory, so there the installed
+			// families stand in for the embedded ones.
+			Fonts.DisableFonts = Type.GetType("Mono.Runtime") != null;
 			Fonts.AddFont("title0");
 			Fonts.AddFont("title1");
 			Fonts.AddFont("note0");

@@ -243,7 +243,7 @@ public class TypeElement : PrologElement, ICondition
    // static TypeElement factories
 
    public static T NewType<T,T2>(Dictionary<string,T2> types, string type, string kindlist=null) where T : TypeElement where T2 : TypeElement
-     { var l = new StringList(kindlist).list;
+     { var l = new StringList(kindlist, ',').list;
        T e;
        if (l.Count==0)
          e = (T)Activator.CreateInstance(typeof(T));
