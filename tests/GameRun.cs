@@ -53,6 +53,19 @@ public sealed class GameRun : IDisposable
     public object Get(string name) { return domain.GetData(name); }
 
     /// <summary>
+    /// Probes until the check stores true under "ready", for at most a minute.
+    /// </summary>
+    public bool WaitFor(CrossAppDomainDelegate check)
+    {
+        for (var deadline = DateTime.Now.AddMinutes(1); DateTime.Now < deadline; Thread.Sleep(200))
+        {
+            Probe(check);
+            if (Get("ready") is bool ready && ready) return true;
+        }
+        return false;
+    }
+
+    /// <summary>
     /// Waits for Program.Main to return after the window has closed.
     /// </summary>
     public bool Exited(int seconds = 60) { return main.Join(seconds * 1000); }

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+[Collection("game")]
+public class NewGameTests
+{
+    static void StartEasyGame(GameRun run)
+    {
+        run.Probe(() => { Game.Cutscene.Stop(); Game.World.InitWorld(0); });
+        Assert.True(run.WaitFor(() => AppDomain.CurrentDomain.SetData("ready", Game.World.GameRunning)));
+    }
+
+    [Fact]
+    public void EasyGameGeneratesTheTownAndTheReporters()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                d.SetData("menu", !Game.GUI.Menu.hide);
+                d.SetData("message", !Game.GUI.Message.hide);
+                d.SetData("reporters", Library.Stock.Avatars.Count);
+                d.SetData("districts", Game.World.Grid.Cast<Environment.Location>().Count(l => l != null));
+                Application.Exit();
+            });
+            Assert.False((bool)run.Get("menu"));
+            Assert.True((bool)run.Get("message"));
+            Assert.Equal(6, run.Get("reporters"));
+            Assert.True((int)run.Get("districts") > 0);
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void AReporterTravelsToADistrictOnceAndOthersAreRefused()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null);
+                var first = Library.Stock.Avatars[0];
+                var second = Library.Stock.Avatars[1];
+                Game.GUI.Travel(place.marker, first);
+                Game.GUI.Travel(place.marker, second);
+                d.SetData("first", first.at == place);
+                d.SetData("busy", first.busy > 0);
+                d.SetData("second", second.at == place);
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("first"));
+            Assert.True((bool)run.Get("busy"));
+            Assert.False((bool)run.Get("second"));
+            Assert.True(run.Exited());
+        }
+    }
+}
