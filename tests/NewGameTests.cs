@@ -6,9 +6,12 @@ using Xunit;
 [Collection("game")]
 public class NewGameTests
 {
-    static void StartEasyGame(GameRun run)
+    static void StartEasyGame(GameRun run, bool skirmish = false)
     {
-        run.Probe(() => { Game.Cutscene.Stop(); Game.World.InitWorld(0); });
+        if (skirmish)
+            run.Probe(() => { Game.Cutscene.Stop(); Environment.GameMenu.Skirmish = Library.Scenario.Index[0]; Game.World.InitWorld(0); });
+        else
+            run.Probe(() => { Game.Cutscene.Stop(); Game.World.InitWorld(0); });
         Assert.True(run.WaitFor(() => AppDomain.CurrentDomain.SetData("ready", Game.World.GameRunning)));
     }
 
@@ -55,6 +58,62 @@ public class NewGameTests
             Assert.True((bool)run.Get("first"));
             Assert.True((bool)run.Get("busy"));
             Assert.False((bool)run.Get("second"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void ASkirmishStartsWithTheScenariosCashAndAGlobalEvent()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run, true);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                d.SetData("skirmish", Game.World.Skirmishing);
+                d.SetData("cash", Game.World.Cash);
+                d.SetData("events", Library.Script.Index.Count);
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("skirmish"));
+            Assert.Equal(15000, run.Get("cash"));
+            Assert.True((int)run.Get("events") > 0);
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void ALabOrderNeedsTwoFlasksAndOneOfThemMagic()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var who = Library.Stock.Avatars[0];
+                var flasks = Game.Apothecary.Flasks;
+                var plain = new Game.Flask("Blood");
+                Game.Apothecary.Selection.Add(flasks.First(f => f.magic));
+                Game.GUI.ViewChar = who;
+                Game.Tale.Laboratory();
+                d.SetData("one", who.busy);
+                Game.Apothecary.Selection.Clear();
+                Game.Apothecary.Selection.Add(plain);
+                Game.Apothecary.Selection.Add(new Game.Flask("Blood"));
+                Game.GUI.ViewChar = who;
+                Game.Tale.Laboratory();
+                d.SetData("mortal", who.busy);
+                Game.Apothecary.Selection.Add(flasks.First(f => f.magic));
+                Game.GUI.ViewChar = who;
+                Game.Tale.Laboratory();
+                d.SetData("busy", who.busy);
+                d.SetData("report", who.busy_report);
+                Application.Exit();
+            });
+            Assert.Equal(0, run.Get("one"));
+            Assert.Equal(0, run.Get("mortal"));
+            Assert.True((int)run.Get("busy") >= 30 + 3 * 35);
+            Assert.Equal("laboratory", run.Get("report"));
             Assert.True(run.Exited());
         }
     }
