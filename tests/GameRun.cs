@@ -15,13 +15,13 @@ public sealed class GameRun : IDisposable
     readonly AppDomain domain;
     readonly Thread main;
 
-    public GameRun(string config = null)
+    public GameRun(string config = null, string folder = null)
     {
         var bin = AppDomain.CurrentDomain.BaseDirectory;
-        Folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+        Folder = folder ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(Folder, "archive"));
         Directory.CreateDirectory(Path.Combine(Folder, "mods"));
-        File.Copy(Path.Combine(bin, "mods", "dc.ico"), Path.Combine(Folder, "mods", "dc.ico"));
+        File.Copy(Path.Combine(bin, "mods", "dc.ico"), Path.Combine(Folder, "mods", "dc.ico"), true);
         if (config != null) File.WriteAllText(Path.Combine(Folder, "dc.cfg"), config);
         System.Environment.CurrentDirectory = Folder;
 

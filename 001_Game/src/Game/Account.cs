@@ -16,7 +16,8 @@ namespace Game
     {
         public string User, Pass;
         public int Score, Cash;
-        public string ServerURL = "http://hiscore.example/dceehiscore/";
+        // The HISCORE_URL setting points the game at another server, such as the stand-in in stubs/.
+        public string ServerURL = System.Environment.GetEnvironmentVariable("HISCORE_URL") ?? "http://hiscore.example/dceehiscore/";
         public WebClient Client = new WebClient();
 
         /// <summary>
