@@ -70,9 +70,16 @@ public sealed class GameRun : IDisposable
     /// </summary>
     public bool Exited(int seconds = 60) { return main.Join(seconds * 1000); }
 
+    /// <summary>
+    /// A game that a failed test left running is closed as Quit would close it.
+    /// </summary>
     public void Dispose()
     {
-        if (!main.Join(0)) main.Abort();
+        if (!main.Join(0))
+        {
+            Probe(() => Application.Exit());
+            if (!main.Join(30000)) main.Abort();
+        }
         AppDomain.Unload(domain);
     }
 }

@@ -117,4 +117,30 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void TheShopEquipsAReporterFromTheOfficeStock()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var who = Library.Stock.Avatars[0];
+                var crowbar = Environment.Equipment.Index.First(e => e.name == "crowbar");
+                Game.GUI.ViewChar = who;
+                Game.Tale.Purchase();
+                Game.GUI.Sheet.player = who;
+                Game.GUI.Shop.ClickItem(crowbar);
+                Game.GUI.Sheet.Buy(0);
+                Game.GUI.Sheet.Buy(0);
+                d.SetData("has", who.Has(crowbar));
+                d.SetData("stock", Game.World.Count(crowbar));
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("has"));
+            Assert.Equal(2, run.Get("stock"));
+            Assert.True(run.Exited());
+        }
+    }
 }
