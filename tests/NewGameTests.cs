@@ -143,4 +143,31 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void ClosedCasesPrintTheSpecialEditionAndItsRewards()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var cases = Game.Episode.Active;
+                foreach (var ep in cases) { ep.done = true; ep.saved = true; }
+                Game.Episode.PrintIssue();
+                d.SetData("cases", cases.Count);
+                d.SetData("printed", cases.All(c => c.printed));
+                d.SetData("issues", Game.Episode.Issues.Count);
+                d.SetData("report", !Game.GUI.Report.hide);
+                d.SetData("score", Game.World.LevelScore);
+                Application.Exit();
+            });
+            Assert.True((int)run.Get("cases") > 0);
+            Assert.True((bool)run.Get("printed"));
+            Assert.Equal(1, run.Get("issues"));
+            Assert.True((bool)run.Get("report"));
+            Assert.True((int)run.Get("score") >= 10000);
+            Assert.True(run.Exited());
+        }
+    }
 }
