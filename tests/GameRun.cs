@@ -77,7 +77,7 @@ public sealed class GameRun : IDisposable
     {
         if (!main.Join(0))
         {
-            Probe(() => Application.Exit());
+            try { Probe(() => Application.Exit()); } catch (Exception) { }
             if (!main.Join(30000)) main.Abort();
         }
         AppDomain.Unload(domain);

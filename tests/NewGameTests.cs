@@ -170,4 +170,35 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void AfterTheRewardsComesANapIntoTheNextChapterOrTheEndOfTheGame()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var first = Game.Episode.Active.First();
+                first.done = first.saved = true;
+                Game.Episode.PrintIssue();
+                for (int click = 0; click < 20 && !Game.GUI.Report.hide; click++) Game.GUI.Click(1, 1, MouseButtons.Left);
+                d.SetData("concluded", Game.World.Concluded);
+                d.SetData("nap", Game.Player.snoozing);
+                for (int t = 0; t < 200 && Game.Player.snoozing; t++) Game.World.Progress();
+                d.SetData("woke", !Game.Player.snoozing);
+                d.SetData("achievements", string.Join(",", Steamworks.SteamUserStats.Achievements));
+                Application.Exit();
+            });
+            if ((bool)run.Get("concluded"))
+                Assert.Equal("REPSENIOR", run.Get("achievements"));
+            else
+            {
+                Assert.True((bool)run.Get("nap"));
+                Assert.True((bool)run.Get("woke"));
+                Assert.Equal("REPJUNIOR", run.Get("achievements"));
+            }
+            Assert.True(run.Exited());
+        }
+    }
 }
