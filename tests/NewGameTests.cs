@@ -201,4 +201,25 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void WithEveryReporterOutTheGameIsOverAndReturnsToTheMenu()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                foreach (var a in Library.Stock.Avatars) a.mental = "nervous breakdown";
+                Game.World.Progress();
+                d.SetData("over", Game.World.GameOver);
+                Game.Cutscene.Stop();
+                d.SetData("menu", !Game.World.GameStarted && !Game.GUI.Menu.hide);
+                Application.Exit();
+            });
+            Assert.Equal("lost", run.Get("over"));
+            Assert.True((bool)run.Get("menu"));
+            Assert.True(run.Exited());
+        }
+    }
 }
