@@ -75,7 +75,7 @@ public sealed class GameRun : IDisposable
     /// </summary>
     public void Dispose()
     {
-        if (!main.Join(0))
+        if (!main.Join(5000))
         {
             try { Probe(() => Application.Exit()); } catch (Exception) { }
             if (!main.Join(30000)) main.Abort();

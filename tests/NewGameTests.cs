@@ -222,4 +222,26 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void APhantomRecordingOpensTheAudioAnalyzer()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                var key = Game.Episode.AllKeys.First();
+                var tape = new Environment.Forensic("recording", "phantom") { hidden = key.ToString(), fact = key };
+                Library.Stock.Avatars[0].RecordingMade("phantom", tape);
+                d.SetData("room", Game.World.room.ToString());
+                d.SetData("stage", Game.Player.Stage);
+                Application.Exit();
+            });
+            Assert.Equal("LabDevice", run.Get("room"));
+            Assert.Equal("analyzer", run.Get("stage"));
+            Assert.True(run.Exited());
+        }
+    }
 }

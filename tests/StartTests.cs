@@ -26,6 +26,7 @@ public class StartTests
             Assert.Equal("menu", run.Get("stage"));
             Assert.EndsWith("S", (string)run.Get("version"));
             Assert.Equal("on,50,on,", File.ReadAllText(Path.Combine(run.Folder, "dc.cfg")));
+            Assert.False(File.Exists(Path.Combine(run.Folder, "dc.sav")));
         }
     }
 
