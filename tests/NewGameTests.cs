@@ -244,4 +244,27 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void WinningRollsTheCreditsCopiesThemAndReturnsToTheMenu()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Clipboard.Clear();
+                Library.Cutscenes.Win(() => Game.SaveGame.Abort("dc.sav"));
+                d.SetData("over", Game.World.GameOver);
+                d.SetData("credits", Clipboard.GetText());
+                Game.Cutscene.Stop();
+                d.SetData("menu", !Game.World.GameStarted && !Game.GUI.Menu.hide);
+                Application.Exit();
+            });
+            Assert.Equal("win", run.Get("over"));
+            Assert.Contains("Thank you for playing", (string)run.Get("credits"));
+            Assert.True((bool)run.Get("menu"));
+            Assert.True(run.Exited());
+        }
+    }
 }
