@@ -267,4 +267,28 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void AReporterEngagesABarrierAndTheEncounterEnds()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null);
+                Library.Barrier.New(place, 0);
+                Game.GUI.Travel(place.marker, Library.Stock.Avatars[0]);
+                for (int t = 0; t < 200 && Game.GUI.Battle.hide; t++) { Game.World.fasttime = true; Game.World.Progress(); }
+                d.SetData("met", Game.Tale.Stage + " " + (Game.Tale.Target != null));
+                Game.Tale.Execute(Game.CombatOrder.Attack);
+                d.SetData("after", Game.Tale.Stage);
+                Application.Exit();
+            });
+            Assert.Equal("encounter True", run.Get("met"));
+            Assert.Contains((string)run.Get("after"), new[] { "win", "defeated", "attacked", "exit" });
+            Assert.True(run.Exited());
+        }
+    }
 }
