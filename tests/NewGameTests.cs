@@ -291,4 +291,26 @@ public class NewGameTests
             Assert.True(run.Exited());
         }
     }
+
+    [Fact]
+    public void ASubstanceBrewedFromACreaturesSampleCanBanishIt()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var who = Library.Stock.Avatars[0];
+                var monster = Library.Creature.Index.First(c => c.actor != null).actor;
+                var samples = new System.Collections.Generic.List<Game.Flask> { monster.MonsterBlood(), Game.Apothecary.Flasks.First(f => f.magic) };
+                Game.Tale.EndLaboratory(who, samples);
+                d.SetData("banish", who.lab_result.banish == monster);
+                d.SetData("power", who.lab_result.bpower);
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("banish"));
+            Assert.True((int)run.Get("power") > 0);
+            Assert.True(run.Exited());
+        }
+    }
 }

@@ -876,11 +876,14 @@ namespace Game
 			{
 				tt.name = k.source.tmpl.type + " " + tt.name;
 				tt.lab_origin = k.source;
+				// Brewed from a creature's sample, the substance can unveil or banish that creature.
+				tt.banish = k.actor;
 			}
 			tt.lab = samples;
 			// The result keeps only the chosen spell, with the reduced potency.
 			tt.potions = new Dictionary<string, int>();
 			tt.potions.Set(spl, tsp);
+			tt.bpower = tsp;
 			tt.lab_potion = who.sname + " sythesized a new substance, the " + tt + ". ";
 			who.lab_result = tt;
 			Apothecary.Add(tt);
