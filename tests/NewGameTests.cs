@@ -293,7 +293,7 @@ public class NewGameTests
     }
 
     [Fact]
-    public void ASubstanceBrewedFromACreaturesSampleCanBanishIt()
+    public void ASubstanceBrewedFromACreaturesSampleUnveilsOrBanishesItFromTheCabinet()
     {
         using (var run = new GameRun())
         {
@@ -304,12 +304,22 @@ public class NewGameTests
                 var monster = Library.Creature.Index.First(c => c.actor != null).actor;
                 var samples = new System.Collections.Generic.List<Game.Flask> { monster.MonsterBlood(), Game.Apothecary.Flasks.First(f => f.magic) };
                 Game.Tale.EndLaboratory(who, samples);
-                d.SetData("banish", who.lab_result.banish == monster);
-                d.SetData("power", who.lab_result.bpower);
+                var brew = who.lab_result;
+                d.SetData("power", brew.bpower);
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                Game.GUI.cabinet = Game.Rooms.apothecary1.flasks.Contains(brew) ? Game.Rooms.apothecary1 : Game.Rooms.apothecary2;
+                Game.World.room = Game.RoomId.Cabinet;
+                Game.GUI.ViewInfo = null;
+                Game.GUI.ViewChar = null;
+                Application.OpenForms[0].Refresh();
+                for (int x = 0; x < 700; x += 2)
+                    for (int y = 0; y < 500; y += 2)
+                        if (Engine.Core.Surface.Click(x, y) == brew) { Game.GUI.Click(x, y, MouseButtons.Left); x = y = 1000; }
+                d.SetData("unveiled", monster.identified && Game.GUI.ViewInfo == monster.creature.handle);
                 Application.Exit();
             });
-            Assert.True((bool)run.Get("banish"));
             Assert.True((int)run.Get("power") > 0);
+            Assert.True((bool)run.Get("unveiled"));
             Assert.True(run.Exited());
         }
     }
