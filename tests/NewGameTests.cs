@@ -224,7 +224,7 @@ public class NewGameTests
     }
 
     [Fact]
-    public void APhantomRecordingOpensTheAudioAnalyzer()
+    public void APhantomRecordingIsCleanedInTheAudioAnalyzerAndRevealsAFact()
     {
         using (var run = new GameRun())
         {
@@ -234,13 +234,20 @@ public class NewGameTests
                 Game.GUI.Click(1, 1, MouseButtons.Left);
                 var key = Game.Episode.AllKeys.First();
                 var tape = new Environment.Forensic("recording", "phantom") { hidden = key.ToString(), fact = key };
+                // With every slider disabled the tape is clean at once, as if the player had tuned it.
+                for (int i = 0; i < 3; i++) Game.AudioAnalyzer.disabled[i] = true;
                 Library.Stock.Avatars[0].RecordingMade("phantom", tape);
                 d.SetData("room", Game.World.room.ToString());
                 d.SetData("stage", Game.Player.Stage);
+                Application.OpenForms[0].Refresh();
+                d.SetData("back", Game.World.room.ToString());
+                d.SetData("known", key.Known);
                 Application.Exit();
             });
             Assert.Equal("LabDevice", run.Get("room"));
             Assert.Equal("analyzer", run.Get("stage"));
+            Assert.Equal("Main", run.Get("back"));
+            Assert.True((bool)run.Get("known"));
             Assert.True(run.Exited());
         }
     }
