@@ -15,6 +15,22 @@ public class NewGameTests
         Assert.True(run.WaitFor(() => AppDomain.CurrentDomain.SetData("ready", Game.World.GameRunning)));
     }
 
+    /// <summary>
+    /// Draws the screen as the window's paint does, but without its catch, which would lose the
+    /// rest of the frame: null when the frame draws whole, else the exception.
+    /// </summary>
+    internal static string DrawError()
+    {
+        try
+        {
+            using (var b = new System.Drawing.Bitmap(512, 306))
+            using (var g = System.Drawing.Graphics.FromImage(b))
+                Game.GUI.screen.Draw(g);
+            return null;
+        }
+        catch (Exception e) { return e.ToString(); }
+    }
+
     [Fact]
     public void EasyGameGeneratesTheTownAndTheReporters()
     {
@@ -308,7 +324,8 @@ public class NewGameTests
             run.Probe(() => {
                 var d = AppDomain.CurrentDomain;
                 var who = Library.Stock.Avatars[0];
-                var monster = Library.Creature.Index.First(c => c.actor != null).actor;
+                // A swarm's portrait is its creature's picture, so its card is the one to draw.
+                var monster = Library.Creature.Index.Where(c => c.actor != null).OrderBy(c => c.stype != "vermin").First().actor;
                 var samples = new System.Collections.Generic.List<Game.Flask> { monster.MonsterBlood(), Game.Apothecary.Flasks.First(f => f.magic) };
                 Game.Tale.EndLaboratory(who, samples);
                 var brew = who.lab_result;
@@ -323,10 +340,14 @@ public class NewGameTests
                     for (int y = 0; y < 500; y += 2)
                         if (Engine.Core.Surface.Click(x, y) == brew) { Game.GUI.Click(x, y, MouseButtons.Left); x = y = 1000; }
                 d.SetData("unveiled", monster.identified && Game.GUI.ViewInfo == monster.creature.handle);
+                var first = DrawError();
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                d.SetData("drawn", first ?? DrawError());
                 Application.Exit();
             });
             Assert.True((int)run.Get("power") > 0);
             Assert.True((bool)run.Get("unveiled"));
+            Assert.Null(run.Get("drawn"));
             Assert.True(run.Exited());
         }
     }
