@@ -161,6 +161,34 @@ public class NewGameTests
     }
 
     [Fact]
+    public void AFirstAidKitFromTheShopHealsAWoundedReporter()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var who = Library.Stock.Avatars[0];
+                var kit = Environment.Equipment.Index.First(e => e.name == "first aid kit");
+                who.wound = "injured";
+                Game.GUI.ViewChar = who;
+                Game.Tale.Purchase();
+                Game.GUI.Sheet.player = who;
+                d.SetData("offered", who.can_consume);
+                Game.GUI.Shop.ClickItem(kit);
+                Game.GUI.Sheet.Consume(0);
+                d.SetData("wound", who.wound);
+                d.SetData("stock", Game.World.Count(kit));
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("offered"));
+            Assert.Null(run.Get("wound"));
+            Assert.Equal(1, run.Get("stock"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
     public void ClosedCasesPrintTheSpecialEditionAndItsRewards()
     {
         using (var run = new GameRun())
@@ -240,7 +268,7 @@ public class NewGameTests
     }
 
     [Fact]
-    public void APhantomRecordingIsCleanedInTheAudioAnalyzerAndRevealsAFact()
+    public void AnEctoRecordersRecordingIsCleanedInTheAudioAnalyzerAndRevealsAFact()
     {
         using (var run = new GameRun())
         {
@@ -248,16 +276,27 @@ public class NewGameTests
             run.Probe(() => {
                 var d = AppDomain.CurrentDomain;
                 Game.GUI.Click(1, 1, MouseButtons.Left);
-                var key = Game.Episode.AllKeys.First();
-                var tape = new Environment.Forensic("recording", "phantom") { hidden = key.ToString(), fact = key };
+                // The fourth reporter carries an ecto recorder, which records one investigation in eight.
+                var who = Library.Stock.Avatars[3];
+                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null);
+                var site = Environment.Evidence.Index.First();
+                Game.GUI.Travel(place.marker, who);
                 // With every slider disabled the tape is clean at once, as if the player had tuned it.
                 for (int i = 0; i < 3; i++) Game.AudioAnalyzer.disabled[i] = true;
-                Library.Stock.Avatars[0].RecordingMade("phantom", tape);
+                for (int i = 0; i < 200 && Game.World.room != Game.RoomId.LabDevice; i++)
+                {
+                    who.busy = 0;
+                    who.investigate = site;
+                    who.Progress();
+                    Game.Tale.Execute(Game.CombatOrder.Continue);
+                    for (int t = 0; t < 15 && Game.World.room != Game.RoomId.LabDevice; t++) Game.World.Progress();
+                }
                 d.SetData("room", Game.World.room.ToString());
                 d.SetData("stage", Game.Player.Stage);
+                var tape = Environment.Forensic.Index.LastOrDefault();
                 Application.OpenForms[0].Refresh();
                 d.SetData("back", Game.World.room.ToString());
-                d.SetData("known", key.Known);
+                d.SetData("known", tape != null && tape.fact.Known);
                 Application.Exit();
             });
             Assert.Equal("LabDevice", run.Get("room"));
@@ -269,7 +308,7 @@ public class NewGameTests
     }
 
     [Fact]
-    public void WinningRollsTheCreditsCopiesThemAndReturnsToTheMenu()
+    public void WinningRollsTheCreditsWithTheCastCopiesThemAndReturnsToTheMenu()
     {
         using (var run = new GameRun())
         {
@@ -280,12 +319,15 @@ public class NewGameTests
                 Library.Cutscenes.Win(() => Game.SaveGame.Abort("dc.sav"));
                 d.SetData("over", Game.World.GameOver);
                 d.SetData("credits", Clipboard.GetText());
+                d.SetData("cast", Game.World.Breakup.Where(p => p.Value.Length > 0).Select(p => Engine.Stringer.CapitalizeAll(p.Key.name)).FirstOrDefault());
                 Game.Cutscene.Stop();
                 d.SetData("menu", !Game.World.GameStarted && !Game.GUI.Menu.hide);
                 Application.Exit();
             });
             Assert.Equal("win", run.Get("over"));
             Assert.Contains("Thank you for playing", (string)run.Get("credits"));
+            Assert.NotNull(run.Get("cast"));
+            Assert.Contains((string)run.Get("cast"), (string)run.Get("credits"));
             Assert.True((bool)run.Get("menu"));
             Assert.True(run.Exited());
         }
@@ -323,10 +365,29 @@ public class NewGameTests
             StartEasyGame(run);
             run.Probe(() => {
                 var d = AppDomain.CurrentDomain;
-                var who = Library.Stock.Avatars[0];
-                // A swarm's portrait is its creature's picture, so its card is the one to draw.
-                var monster = Library.Creature.Index.Where(c => c.actor != null).OrderBy(c => c.stype != "vermin").First().actor;
-                var samples = new System.Collections.Generic.List<Game.Flask> { monster.MonsterBlood(), Game.Apothecary.Flasks.First(f => f.magic) };
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                // The second reporter carries the sample tube. A swarm's portrait is its creature's
+                // picture, so its card is the one to draw when the town has one.
+                var who = Library.Stock.Avatars[1];
+                var place = Game.World.Grid.Cast<Environment.Location>().Where(l => l != null && l.marker.super?.actor != null)
+                    .OrderBy(l => l.marker.super.stype != "vermin").First();
+                var creature = place.marker.super;
+                var monster = creature.actor;
+                Game.GUI.Travel(place.marker, who);
+                for (int t = 0; t < 3000 && !(Game.Tale.Player == who && !Game.GUI.Battle.hide && Game.Tale.Challenge?.super == creature); t++)
+                {
+                    // Whoever else the reporter runs into is left behind.
+                    if (!Game.GUI.Battle.hide) Game.Tale.Execute(Game.CombatOrder.Continue);
+                    Game.World.fasttime = true;
+                    Game.World.Progress();
+                }
+                for (int round = 0; round < 5 && (Game.Tale.Stage == "encounter" || Game.Tale.Stage == "stealth"); round++)
+                    Game.Tale.Execute(Game.CombatOrder.Attack);
+                Game.Tale.Execute(Game.CombatOrder.Continue);
+                Game.Tale.Execute(Game.CombatOrder.Exit);
+                var sample = Game.Apothecary.Flasks.FirstOrDefault(f => f.sample && f.source == creature);
+                d.SetData("sampled", sample != null);
+                var samples = new System.Collections.Generic.List<Game.Flask> { sample, Game.Apothecary.Flasks.First(f => f.magic && !f.sample) };
                 Game.Tale.EndLaboratory(who, samples);
                 var brew = who.lab_result;
                 d.SetData("power", brew.bpower);
@@ -345,6 +406,7 @@ public class NewGameTests
                 d.SetData("drawn", first ?? DrawError());
                 Application.Exit();
             });
+            Assert.True((bool)run.Get("sampled"));
             Assert.True((int)run.Get("power") > 0);
             Assert.True((bool)run.Get("unveiled"));
             Assert.Null(run.Get("drawn"));

@@ -506,7 +506,7 @@ namespace Game
 				var a=r.Key;
 				// The Changeling's write-up is built with no subject actor.
 				if (a==TheatrePlot.Changeling) a=null;
-				res.Add(r.Key, World.Writeup(r.Value, true, a));
+				res.Add(r.Key, World.Writeup(r.Value, true, a, true));
 			}
 			return res;
 		}}
