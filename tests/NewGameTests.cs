@@ -99,6 +99,57 @@ public class NewGameTests
     }
 
     [Fact]
+    public void ClearingASkirmishChaptersConditionQuestEndsTheChapter()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run, true);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                var quest = Game.World.Locations.FirstOrDefault(l => l.open_quest != null);
+                d.SetData("quest", quest?.open_quest.name);
+                d.SetData("open", Library.Scenario.Done);
+                quest.EndQuest();
+                for (int t = 0; t < 10; t++) Game.World.Progress();
+                d.SetData("issues", Game.Episode.Issues.Count);
+                d.SetData("level", Game.Episode.Level);
+                Application.Exit();
+            });
+            Assert.Equal("crackdown", run.Get("quest"));
+            Assert.False((bool)run.Get("open"));
+            Assert.Equal(1, run.Get("issues"));
+            Assert.Equal(1, run.Get("level"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void RunningIntoADistrictCanPopTheGangAsAChallenge()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                var who = Library.Stock.Avatars[0];
+                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null);
+                Game.GUI.Travel(place.marker, who);
+                // As Avatar.Progress hands the tale to the reporter in the field before RunInto.
+                Game.Tale.Player = who;
+                place.PopGang(place.RunIntoGang(0));
+                d.SetData("gang", place.marker.challenge?.gang?.type);
+                d.SetData("met", !Game.GUI.Battle.hide ? Game.Tale.Target?.name : null);
+                Application.Exit();
+            });
+            Assert.Equal("mob", run.Get("gang"));
+            Assert.Equal("mob", run.Get("met"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
     public void ALabOrderNeedsTwoFlasksAndOneOfThemMagic()
     {
         using (var run = new GameRun())
@@ -278,13 +329,17 @@ public class NewGameTests
                 Game.GUI.Click(1, 1, MouseButtons.Left);
                 // The fourth reporter carries an ecto recorder, which records one investigation in eight.
                 var who = Library.Stock.Avatars[3];
-                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null);
+                // A challenge at the place would take the reporter's attention from the site.
+                var place = Game.World.Grid.Cast<Environment.Location>().First(l => l != null && l.marker.challenge == null);
                 var site = Environment.Evidence.Index.First();
                 Game.GUI.Travel(place.marker, who);
                 // With every slider disabled the tape is clean at once, as if the player had tuned it.
                 for (int i = 0; i < 3; i++) Game.AudioAnalyzer.disabled[i] = true;
                 for (int i = 0; i < 200 && Game.World.room != Game.RoomId.LabDevice; i++)
                 {
+                    // Whatever else comes up meanwhile is dismissed, as a player would.
+                    if (!Game.GUI.Message.hide) Game.GUI.Click(1, 1, MouseButtons.Left);
+                    if (!Game.GUI.Battle.hide) Game.Tale.Execute(Game.CombatOrder.Continue);
                     who.busy = 0;
                     who.investigate = site;
                     who.Progress();
@@ -373,11 +428,11 @@ public class NewGameTests
                     .OrderBy(l => l.marker.super.stype != "vermin").First();
                 var creature = place.marker.super;
                 var monster = creature.actor;
+                // The creature waits at the place, as Tale.Progress puts it there.
+                place.marker.challenge = Library.Challenge.New(place, creature);
                 Game.GUI.Travel(place.marker, who);
-                for (int t = 0; t < 3000 && !(Game.Tale.Player == who && !Game.GUI.Battle.hide && Game.Tale.Challenge?.super == creature); t++)
+                for (int t = 0; t < 3000 && Game.GUI.Battle.hide; t++)
                 {
-                    // Whoever else the reporter runs into is left behind.
-                    if (!Game.GUI.Battle.hide) Game.Tale.Execute(Game.CombatOrder.Continue);
                     Game.World.fasttime = true;
                     Game.World.Progress();
                 }
