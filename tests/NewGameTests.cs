@@ -428,19 +428,30 @@ public class NewGameTests
                     .OrderBy(l => l.marker.super.stype != "vermin").First();
                 var creature = place.marker.super;
                 var monster = creature.actor;
-                // The creature waits at the place, as Tale.Progress puts it there.
-                place.marker.challenge = Library.Challenge.New(place, creature);
-                Game.GUI.Travel(place.marker, who);
-                for (int t = 0; t < 3000 && Game.GUI.Battle.hide; t++)
+                Game.Flask sample = null;
+                for (int fight = 0; fight < 3 && sample == null; fight++)
                 {
-                    Game.World.fasttime = true;
-                    Game.World.Progress();
+                    // A lost fight gives no sample and leaves the reporter hurt, shaken or afraid
+                    // of the creature: once he has recovered, he is sent again.
+                    if (fight > 0)
+                    {
+                        who.wound = who.curse = who.mental = who.phobia = null;
+                        who.horror = who.stress = 0;
+                    }
+                    // The creature waits at the place, as Tale.Progress puts it there.
+                    place.marker.challenge = Library.Challenge.New(place, creature);
+                    for (int t = 0; t < 3000 && Game.GUI.Battle.hide; t++)
+                    {
+                        Game.GUI.Travel(place.marker, who);
+                        Game.World.fasttime = true;
+                        Game.World.Progress();
+                    }
+                    for (int round = 0; round < 5 && (Game.Tale.Stage == "encounter" || Game.Tale.Stage == "stealth"); round++)
+                        Game.Tale.Execute(Game.CombatOrder.Attack);
+                    Game.Tale.Execute(Game.CombatOrder.Continue);
+                    Game.Tale.Execute(Game.CombatOrder.Exit);
+                    sample = Game.Apothecary.Flasks.FirstOrDefault(f => f.sample && f.source == creature);
                 }
-                for (int round = 0; round < 5 && (Game.Tale.Stage == "encounter" || Game.Tale.Stage == "stealth"); round++)
-                    Game.Tale.Execute(Game.CombatOrder.Attack);
-                Game.Tale.Execute(Game.CombatOrder.Continue);
-                Game.Tale.Execute(Game.CombatOrder.Exit);
-                var sample = Game.Apothecary.Flasks.FirstOrDefault(f => f.sample && f.source == creature);
                 d.SetData("sampled", sample != null);
                 var samples = new System.Collections.Generic.List<Game.Flask> { sample, Game.Apothecary.Flasks.First(f => f.magic && !f.sample) };
                 Game.Tale.EndLaboratory(who, samples);
