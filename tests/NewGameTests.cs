@@ -446,7 +446,7 @@ public class NewGameTests
                         Game.World.fasttime = true;
                         Game.World.Progress();
                     }
-                    for (int round = 0; round < 5 && (Game.Tale.Stage == "encounter" || Game.Tale.Stage == "stealth"); round++)
+                    for (int round = 0; round < 5 && Game.Tale.IsBattleStage; round++)
                         Game.Tale.Execute(Game.CombatOrder.Attack);
                     Game.Tale.Execute(Game.CombatOrder.Continue);
                     Game.Tale.Execute(Game.CombatOrder.Exit);
