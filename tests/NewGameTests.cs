@@ -31,6 +31,23 @@ public class NewGameTests
         catch (Exception e) { return e.ToString(); }
     }
 
+    /// <summary>
+    /// Paints the window, then clicks the first spot of the click surface whose object matches, as
+    /// the player's click there would.
+    /// </summary>
+    static bool ClickOn(Func<object, bool> which)
+    {
+        Application.OpenForms[0].Refresh();
+        var surface = Engine.Core.Surface;
+        for (int y = 0; y < surface.surface.Height; y += 2)
+            for (int x = 0; x < surface.surface.Width; x += 2)
+            {
+                var o = surface.Click(x, y);
+                if (o != null && which(o)) { Game.GUI.Click(x, y, MouseButtons.Left); return true; }
+            }
+        return false;
+    }
+
     [Fact]
     public void EasyGameGeneratesTheTownAndTheReporters()
     {
@@ -476,6 +493,92 @@ public class NewGameTests
             Assert.True((int)run.Get("power") > 0);
             Assert.True((bool)run.Get("unveiled"));
             Assert.Null(run.Get("drawn"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void ADistrictsSitesAreNamedAfterItsPlaces()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var sites = Library.Stock.AllLocations.SelectMany(l => l.sites.Select(s => new { l, s })).ToList();
+                d.SetData("sites", sites.Count);
+                d.SetData("stray", string.Join(", ", sites.Where(x => x.s.place == null || !x.s.name.EndsWith(x.s.place.type)
+                    || !Engine.Stringer.MakeFlags(((Drama.Element)x.l).element_type.Detail("places") + "," + ((Drama.Element)x.l).element_type.Detail("surplaces"), ',').Contains(x.s.place.type))
+                    .Select(x => x.l.name + ": " + x.s.name)));
+                Application.Exit();
+            });
+            Assert.True((int)run.Get("sites") > 0);
+            Assert.Equal("", run.Get("stray"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void InvestigatingTheCreaturesPhenomenonNamesWhatInfestsTheDistrict()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                var haunted = Game.World.Locations.Select(l => l.marker).Where(m => m.super != null && m.challenge == null).ToList();
+                // Each district the creature haunts shows its phenomena but now and then.
+                for (int i = 0; i < 10 && !haunted.Any(m => m.phenomena_sites.Any()); i++) haunted.ForEach(m => m.InitPhenomena());
+                var marker = haunted.First(m => m.phenomena_sites.Any());
+                var site = marker.phenomena_sites.First();
+                var who = Library.Stock.Avatars[0];
+                Game.GUI.Travel(marker, who);
+                for (int i = 0; i < 100 && !site.solved; i++)
+                {
+                    if (!Game.GUI.Message.hide) Game.GUI.Click(1, 1, MouseButtons.Left);
+                    who.busy = 0;
+                    who.investigate = site;
+                    who.Progress();
+                    Game.Tale.Execute(Game.CombatOrder.Continue);
+                }
+                d.SetData("solved", site.solved);
+                d.SetData("known", marker.known);
+                d.SetData("creature", marker.super.name);
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("solved"));
+            Assert.Equal(run.Get("creature"), run.Get("known"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
+    public void TheUpgradeShopSellsADistrictsArtefactIntoTheOfficeForCash()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run, skirmish: true);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                Game.GUI.Click(1, 1, MouseButtons.Left);
+                Game.GUI.HideAll();
+                var at = Library.Stock.AllLocations.First(l => l.artefact != null);
+                var artefact = at.artefact;
+                // A contact of the district calls with an offer; this one is for its artefact.
+                for (int i = 0; i < 100 && at.spec_upgrade != "artefact"; i++) at.SpecialOffer(Game.World.Alive[0]);
+                var cash = Game.World.Cash;
+                d.SetData("phone", ClickOn(o => o == Game.GUI.Phone));
+                d.SetData("row", ClickOn(o => (o as Engine.Core.ClickAction)?.obj?.GetType().GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(((Engine.Core.ClickAction)o).obj) == artefact));
+                d.SetData("stock", Game.World.Count(artefact));
+                d.SetData("paid", cash - Game.World.Cash);
+                d.SetData("price", artefact.cost * 3 / 4);
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("phone"));
+            Assert.True((bool)run.Get("row"));
+            Assert.Equal(1, run.Get("stock"));
+            Assert.Equal(run.Get("price"), run.Get("paid"));
             Assert.True(run.Exited());
         }
     }
