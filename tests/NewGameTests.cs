@@ -519,6 +519,24 @@ public class NewGameTests
     }
 
     [Fact]
+    public void EachCreatureOfTheScriptsKillsWithACause()
+    {
+        using (var run = new GameRun())
+        {
+            run.Probe(() => {
+                var creatures = Library.Mythos.Roles("supernatural");
+                AppDomain.CurrentDomain.SetData("creatures", creatures.Count);
+                AppDomain.CurrentDomain.SetData("causeless", string.Join(", ", creatures
+                    .Where(t => new Library.Death(new Library.Creature { tmpl = t }).ToString() == "").Select(t => t.type)));
+                Application.Exit();
+            });
+            Assert.True((int)run.Get("creatures") > 0);
+            Assert.Equal("", run.Get("causeless"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
     public void InvestigatingTheCreaturesPhenomenonNamesWhatInfestsTheDistrict()
     {
         using (var run = new GameRun())
