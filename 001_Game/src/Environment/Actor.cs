@@ -129,7 +129,7 @@ public bool IsPlot (string knd) {
 public bool IsFlag (IFact f, string flg) {return  Flags (f).Contains (flg);}
 public bool IsMonsterFlag (string flg) {return creature != null && creature.Is (flg);}
 public IList <Plot> LemonadePlots (string flg) {
-	if (IsMonsterFlag (flg)) return new List <Plot> (episode_lead.story);
+	if (IsMonsterFlag (flg) && episode_lead != null) return new List <Plot> (episode_lead.story);
 	return story_plots.Get (flg) ?? new List <Plot> ();
 }
 public Episode episode_lead {get {return Episode.Index.FirstOrDefault (e => e.lead == this);}}
@@ -790,7 +790,7 @@ internal Flask MonsterSample (string bltype, string blname, Challenge typ = null
 		// Prefixes stack, so a dead missing actor reads "!+name".
 		if (dead) r = "+" + r;
 		if (missing) r = "!" + r;
-		r = r + " " + associates.Count () + "/" + neighbours.Count ();
+		r = r + " " + associates.Count () + "/" + (workplace == null ? 0 : neighbours.Count ());
 		return r;
 	}
 #endregion info-desc
