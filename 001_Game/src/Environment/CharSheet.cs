@@ -419,6 +419,7 @@ namespace Environment
             // taken out of le. Stash listings keep them.
             if (aux_eqipment || !displayStash)
             {
+                le = new List<Equipment>(le);
                 if (player.using_weapon != null) le.Remove(player.using_weapon);
                 if (player.using_utility != null) le.Remove(player.using_utility);
             }
