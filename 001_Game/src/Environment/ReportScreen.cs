@@ -97,7 +97,7 @@ namespace Environment
                     }
             }
             xleft = xright = 0;
-            position = content + 5;
+            position = Math.Max(content, position) + 5;
             // Content is at least 360.
             content = Math.Max(position + 5, 360);
         }
