@@ -301,7 +301,7 @@ namespace Environment
             {
                 // Any tab other than "analysis" uses the weapon section order.
                 var order = tab == "analysis" ? OrderAna : OrderWpn;
-                if (player.can_consume)
+                if (player != null && player.can_consume)
                 {
                     // Consumables become the second section. The insert is made on the result of
                     // Clone, not on the static order.
@@ -311,7 +311,7 @@ namespace Environment
                 bool first = true;
                 foreach (var typ in order)
                 {
-                    var items = inventory.Where(i => i.cls == typ).ToList();
+                    var items = (inventory ?? Equipment.Index.Concat<Equipment>(Equipment.Artefacts)).Where(i => i.cls == typ).ToList();
                     if (items.Any())
                     {
                         // Tome and artefact sections get maroon headings and no price column.
