@@ -146,6 +146,8 @@ namespace Game {
       if (booklet && of != null)
         of.DrawFront (g, fac);
       foreach (var l in rl) {
+        if (booklet)
+          break;
         l.DrawFront (g, fac);
       }
       g.Restore (gst);
