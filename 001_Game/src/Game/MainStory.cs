@@ -341,7 +341,7 @@ namespace Game
                     if (st.timestamp >= 8)
                     {
                         thappast.when = World.time;
-                        thappast.when = thappast.when.Subtract(new TimeSpan(31 - st.timestamp));
+                        thappast.when = thappast.when.Subtract(new TimeSpan(31 - st.timestamp, 0, 0, 0));
                     }
 
                     var ss = st.backstory;
