@@ -831,6 +831,7 @@ namespace Game
 						// sample. Any fallback fact found below adds 1 and spends one reveal.
 						strong += 2;
 						dk.Remove(sm);
+						break;
 					}
 				}
 				if (found == null)
@@ -945,9 +946,9 @@ namespace Game
 										break;
 								}
 							}
-							if (tat != null)
-								aurt.Add(tat);
 						}
+						if (tat != null)
+							aurt.Add(tat);
 					}
 					eff = aurt;
 				}
