@@ -71,6 +71,23 @@ public class NewGameTests
     }
 
     [Fact]
+    public void ConfirmingAPlotTellsItsMotiveFirst()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var told = Game.TheatrePlot.Index.Where(p => p.motive != null && p.motive.Solve() != "")
+                    .Select(p => p.Solve().StartsWith(p.motive.Solve())).ToList();
+                AppDomain.CurrentDomain.SetData("told", told.Any() && told.All(t => t));
+                Application.Exit();
+            });
+            Assert.True((bool)run.Get("told"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
     public void AReporterTravelsToADistrictOnceAndOthersAreRefused()
     {
         using (var run = new GameRun())

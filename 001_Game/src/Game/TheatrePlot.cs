@@ -224,7 +224,7 @@ namespace Game
 				World.Delay (15, "stop_script", quest); }
 
 			// text overhaul
-			return World.Writeup (known, false);
+			return s + World.Writeup (known, false);
 		}
 
 		public string Clue ()
