@@ -21,6 +21,7 @@ namespace Game
 	{
 		public static Dictionary<string, Guide> Index = new Dictionary<string, Guide>();
 		public string locked;
+		private string lockInit;
 		public bool seen, hidden;
 		public bool forced;
 		public string starts;
@@ -34,7 +35,7 @@ namespace Game
 		{
 			Enabled = false;
 			LastView = null;
-			Index.Values.Run(g => g.seen = g.hidden = g.forced = false);
+			Index.Values.Run(g => { g.seen = g.hidden = g.forced = false; g.locked = g.lockInit; });
 			Topic = null;
 		}
 		public static Guide ByTitle(string tit)
@@ -86,6 +87,7 @@ namespace Game
 		public Guide Lock(string lck = "*")
 		{
 			this.locked = lck;
+			this.lockInit = lck;
 			return this;
 		}
 
