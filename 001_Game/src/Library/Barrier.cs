@@ -69,7 +69,7 @@ namespace Library
 		{
 		}
 		
-		public string print { get{ return tmpl.Detail("print") ?? "obstacle"; } }
+		public string print { get{ return tmpl?.Detail("print") ?? "obstacle"; } }
 		
 		public virtual bool Is(string k)
 		{ return kinds.Contains(k); }
@@ -92,7 +92,7 @@ namespace Library
 		{
 			// A negative power or a template flag of "barrier reward" set to false suppresses both
 			// treasure and money. A challenge with a task always gets the treasure roll.
-			if(power >= 0 && tmpl.DetailBool("barrier reward", true))
+			if(power >= 0 && (tmpl == null || tmpl.DetailBool("barrier reward", true)))
 			{
 				BarrierReward(power,who,cha,cha.task != null);
 			}
