@@ -83,8 +83,8 @@ public class Challenge: IEncounter {
 	}
 	public Pic pic = new Pic();
 
-	public int max_useful => barrier != null? barrier.tmpl.DetailAsInt("max useful", 10) : 10;
-	public bool self_injury => barrier != null && "self" == barrier.tmpl.Detail("injured");
+	public int max_useful => barrier?.tmpl != null? barrier.tmpl.DetailAsInt("max useful", 10) : 10;
+	public bool self_injury => "self" == barrier?.tmpl?.Detail("injured");
 
 	public IList<Challenge> Receivers(SuperPower pow) {
 		var res = World.Receivers(pow).Clone();
@@ -289,7 +289,13 @@ public class Challenge: IEncounter {
 		res.InitPhoto(at);
 		// Barriers cast on themselves and other barriers, but on nothing else unless the template
 		// says so.
-		res.init_cast(r.tmpl, true, false, true);
+		if (r.tmpl != null)
+			res.init_cast(r.tmpl, true, false, true);
+		else {
+			res.cast_self = true;
+			res.cast_else = false;
+			res.cast_barrier = true;
+		}
 		return res;
 	}
 
