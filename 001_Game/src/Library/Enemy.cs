@@ -154,7 +154,7 @@ namespace Library
     /// </summary>
     public bool Is(string t)
     {
-      if (creature != null) return creature.tmpl.IsAlsoKind(t);
+      if (creature?.tmpl != null) return creature.tmpl.IsAlsoKind(t);
       if (ritual) return challenge.barrier.Is(t);
       return type.MakeFlags(',').Contains(t);
     }
@@ -196,7 +196,8 @@ namespace Library
     {
       if (tmpl != null)
       {
-        Init(tmpl.DetailAsStrings("stats").Select(s => s.ToInt(0)).ToList());
+        List<string> stats = tmpl.DetailAsStrings("stats");
+        if (stats != null) Init(stats.Select(s => s.ToInt(0)).ToList());
         type = tmpl.Detail("status") ?? "mortal";
         name = tmpl.type;
       }
