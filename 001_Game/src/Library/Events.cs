@@ -238,7 +238,7 @@ namespace Library {
 		static bool Evidence(bool chk) {
 			IEnumerable<Evidence> pe = null;
 			if (player.follow != null)
-				pe = player.follow.evidence;
+				pe = player.follow.evidence.Where((Evidence s) => !s.Known).ToList();
 			else
 				pe = about.chapter_evidence.Where((Evidence s) => !s.Known).ToList();
 			Evidence e = pe.Rnd();
