@@ -938,7 +938,7 @@ namespace Library
                 case "false victim": falsevictim(plot); break;
                 case "murder": case "self defense": plot.is_motive = true; murder(plot, false); break; // motive by way of next plot
                 case "slaughter": plot.is_motive = true; slaughter(plot); break;
-                case "sighting": plot.is_motive = true; VerifyMotive(plot, "sight", "witness"); sighting(plot); break;
+                case "sighting": plot.is_motive = true; VerifyMotive(plot, "creature", "spectator"); sighting(plot); break;
                 case "sacrifice": plot.is_motive = true; VerifyMotive(plot, "cultist", "victim"); sacrifice(plot); break;
                 case "suicide": suicide(plot); break;
                 case "death": plot.no_motive = true; death(plot); break;
