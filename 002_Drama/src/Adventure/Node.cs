@@ -64,10 +64,12 @@ public class Node : PermanentElement, INode
    }
 
    /// <summary>
-   /// Non-Sentence facts are stored as null because of the as cast.
+   /// Non-Sentence facts are not stored.
    /// </summary>
    public virtual void AddFact(IFact fact)
-   { facthash.Add(fact as Sentence);
+   { var s = fact as Sentence;
+     if (s!=null)
+       facthash.Add(s);
    }
 
    /// <summary>
