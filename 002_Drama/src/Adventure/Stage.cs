@@ -389,11 +389,11 @@ namespace Adventure
                 bool pb, pg, sb;
                 int eql = clue.IndexOf('@');
                 string ptrn = "";
-                // With "ab@text" the part before '@' minus one more character becomes the pattern;
-                // a leading '@' makes Substring throw.
+                // With "ab@text" the whole part before '@' becomes the pattern;
+                // a leading '@' gives an empty pattern.
                 if (eql >= 0) // explicit pattern
                 {
-                    ptrn = clue.Substring(0, eql - 1);
+                    ptrn = clue.Substring(0, eql);
                     clue = clue.Substring(eql + 1);
                 }
                 else
@@ -423,9 +423,8 @@ namespace Adventure
                 
                 g.AddSentence(s);
                 pats.Add(ptrn);
-                // Patterns starting with '$' are never recorded globally, so they stay reusable;
-                // an empty pattern would throw here.
-                if (!rpt && ptrn[0] != '$') patterns.Add(ptrn);
+                // Patterns starting with '$' are never recorded globally, so they stay reusable.
+                if (!rpt && (ptrn.Length == 0 || ptrn[0] != '$')) patterns.Add(ptrn);
                 maxnum--;
                 Sentence.Index.Add(s);
 
