@@ -54,7 +54,9 @@ namespace Drama
 		{
 			// Each call starts a fresh flood, so connected and Flood() only ever reflect the most
 			// recent Path run.
-			flood = new Dictionary<tloc, PathNode>();
+			flood = (equals != null)
+				? new Dictionary<tloc, PathNode>(new locComparer(equals))
+				: new Dictionary<tloc, PathNode>();
 
 			var f0 = new PathNode(f);
 			flood.Add(f, f0);
@@ -105,9 +107,8 @@ namespace Drama
 						wp.cost = w; // distance
 						wp.from = b; // source
 						wp.exit = px.exit; // via
-						// Keys are compared by the dictionary's default equality, not by the
-						// equals delegate, so two locations that the delegate treats as equal
-						// still get separate entries.
+						// When the equals delegate is set, keys are compared through it, so two
+						// locations that the delegate treats as equal share one entry.
 						flood.Add(px.to, wp);
 						q.Add(wp);
 					}
@@ -137,6 +138,15 @@ namespace Drama
 				// cannot find a node.
 				return (z != 0) ? z : 1;
 			}
+		}
+
+		/// compares dictionary keys through the equals delegate; the hash is constant since the delegate gives none.
+		private class locComparer : IEqualityComparer<tloc>
+		{
+			private readonly Func<tloc, tloc, bool> eq;
+			public locComparer(Func<tloc, tloc, bool> e) { eq = e; }
+			public bool Equals(tloc a, tloc b) { return eq(a, b); }
+			public int GetHashCode(tloc l) { return 0; }
 		}
 
 		/// <summary>
