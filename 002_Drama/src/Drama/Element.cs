@@ -57,7 +57,7 @@ namespace Drama
 		// ::: details :::
 		// :::::::::::::::
 		/// returns detail Key names set on this element, not including type default details.
-		public List<string> Details { get { return new List<string>(details.Keys); } }
+		public List<string> Details { get { return (details != null) ? new List<string>(details.Keys) : new List<string>(); } }
 
 		/// removes a detail.
 		public virtual IElement ClearDetail(string n)
