@@ -50,7 +50,7 @@ public class PatternParser<T,C>
      for (int i=0; i<fields.Count; i++)
      { string s = pat;
        // The final field, with no literal after it, takes the rest of the input.
-       if (i+1<pattern.Length)
+       if (i+1<fields.Count || pattern[i+1].Length>0)
        { var p = pattern[i+1];
          int x = pat.IndexOf(p);
          if (x<0) return null;
