@@ -250,7 +250,7 @@ public class Sentence : IFact {
 		if (_all_field_flags.Contains(flag)) {
 			if (flds) {
 				foreach (Field f in fields)
-					f.flg.Remove(flag);
+					if (f.flg != null) f.flg.Remove(flag);
 			}
 		} else if (!flds) {
 			_all_flags.Remove(flag);
@@ -622,8 +622,10 @@ public class Sentence : IFact {
 					else AddField(new Field(all, detail, expl,
 					_flags) { type = flag ? FieldType.ListHidden : FieldType.List });
 				}
-				else if (flag)
+				else if (flag) {
 						_flags.Add(all.Count.ToString());
+						continue;
+				}
 				else AddField(new Field(all, detail, expl,
 					_flags) { type = FieldType.ListCount });
 			} else {
@@ -683,7 +685,7 @@ public class Sentence : IFact {
 
 	public static string Parse(string input)
 	{
-		var all = new List<Role>();
+		List<Role> all = null;
 		var sent = new Sentence(input, all, null, null, null, false);
 		if (sent.valid) return sent.ToString();
 		return input;
