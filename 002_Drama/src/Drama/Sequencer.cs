@@ -73,13 +73,13 @@ namespace Drama
 			// Check the set to see if it contains new information.
 			Sequence up = null;
 			// A later ordering of an already seen set links to the stored entry and drops its own
-			// set. The entry stored for a new set is null, so parseq of later permutations stays
-			// null.
+			// set. The entry stored for a new set is the sequence that introduced it, so later
+			// permutations link to it through parseq.
 			if (sets.TryGetValue(p.set, out up)) {
 				p.parseq = up;
 				p.set=null;
 			} else {
-				sets.Add(p.set, up);
+				sets.Add(p.set, p);
 			}
 
 			return p.id_seq;
