@@ -172,7 +172,7 @@ private class WConnector : Connector<Word,Word>
 		}
 	}
 
-private static List<string>		keywords	= Stringer.MakeFlags("is of,are of,is,are,has,have,has no,have no",',');
+private static List<string>		keywords	= Stringer.MakeFlags("is of,are of,is,are,has no,have no,has,have",',');
 
 private List<Phrase>			phrases		= new List<Phrase>();
 private Dictionary<string,string>literals	= new Dictionary<string,string>();
@@ -225,7 +225,7 @@ private static bool Prefix(ref string str, string flg)
 	}
 
 /// <summary>
-/// Reads a leading count ending in a space, e.g. "3 rings" gives 3 and leaves " rings"; if a
+/// Reads a leading count ending in a space, e.g. "3 rings" gives 3 and leaves "rings"; if a
 /// non-digit comes before any space, str is unchanged and def is returned.
 /// </summary>
 private static int Number(ref string str, int def = 1)
@@ -240,7 +240,7 @@ private static int Number(ref string str, int def = 1)
 	if (i > 0)
 		{
 		def = str.Substring(0,i).ToInt(def);
-		str = str.Substring(i);
+		str = str.Substring(i).TrimStart();
 		}
 	return def;
 	}
@@ -418,7 +418,7 @@ private Word Compound(Word w) { return w; }
 private Word Compound(List<Word> cmp)
 	{
 	if (cmp.Count == 1) return cmp[0];
-	var ret = compounds.Get(cmp);
+	var ret = compounds.Where(o => o.Key.SequenceEqual(cmp)).Select(o => o.Value).FirstOrDefault();
 	if (ret == null)
 		{
 		ret = new Word(this);
@@ -536,6 +536,7 @@ public bool Compile(Lexicon lex)
 			}
 		}
 
+	var done = new HashSet<Name>();
 	foreach (var w in words.Values)
 		{
 		// Text with brackets or empty text is a pattern; its rules stay on the word itself instead
@@ -551,6 +552,7 @@ public bool Compile(Lexicon lex)
 				{
 				if (n.a != null) w.kind = true;
 				if (n.the != null) w.inst = true;
+				if (!done.Add(n)) continue;
 				wc = Compound(n.terms);
 				}
 			foreach (var t in phr.terms)
