@@ -72,8 +72,9 @@ namespace Engine
             }
             else
             {
-                c.next = next;
-                next = c;
+                Circular n = next;
+                next = c.next;
+                c.next = n;
             }
         }
 
