@@ -30,13 +30,13 @@ namespace Engine {
 		//Text with a background
 		public static void DrawNeonText( this Graphics g, Font font, int x, int y, string txt, Color col, StringFormat fmt = null ) {
 			fmt = fmt ?? FancyText.FormatC;
-			// Adding 128 to channels above 127 goes past 255, and Color.FromArgb throws for that,
-			// so only dark, mostly transparent colours are valid here.
-			var bg = Color.FromArgb( col.A + 128, col.R + 128, col.G + 128, col.B + 128 );
+			// Adding 128 can go past 255, and Color.FromArgb throws for that, so each channel is
+			// capped at 255.
+			var bg = Color.FromArgb( Math.Min( 255, col.A + 128 ), Math.Min( 255, col.R + 128 ), Math.Min( 255, col.G + 128 ), Math.Min( 255, col.B + 128 ) );
 			// The random offset of 0 to 24 makes the text flicker from frame to frame, under the
 			// same 255 channel limit.
 			int yps = Rand.Rnd( 0, 25 );
-			col = Color.FromArgb( col.A + yps, col.R + yps, col.G + yps, col.B + yps );
+			col = Color.FromArgb( Math.Min( 255, col.A + yps ), Math.Min( 255, col.R + yps ), Math.Min( 255, col.G + yps ), Math.Min( 255, col.B + yps ) );
 			g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 			// The background copy goes first so the four offset copies are drawn over it.
 			g.DrawString( txt, font, new SolidBrush( bg ), x, y, fmt );
@@ -159,6 +159,7 @@ namespace Engine {
 		public static bool DisableFonts;
 
 		static PrivateFontCollection fonts = new PrivateFontCollection();
+		static System.Collections.Generic.List<IntPtr> fontMemory = new System.Collections.Generic.List<IntPtr>();
 		static System.Collections.Generic.Dictionary<string, FontFamily> names = new System.Collections.Generic.Dictionary<string, FontFamily>();
 		public static Font Font( string nam, float size ) {
 			if( DisableFonts )
@@ -186,19 +187,26 @@ namespace Engine {
 				return;
 			var s = Assembly.GetEntryAssembly().GetManifestResourceStream( "Game.Resources." + fname + ".ttf" );
 			// AddMemoryFont needs unmanaged memory, so the resource bytes are copied into a
-			// CoTaskMem block.
+			// CoTaskMem block, which is kept for as long as the collection uses it.
 			IntPtr data = System.Runtime.InteropServices.Marshal.AllocCoTaskMem( (int)s.Length );
 			byte[] fontdata = new byte[s.Length];
 			// A single Read may return fewer bytes than asked for; the count it returns is not
 			// checked.
 			s.Read( fontdata, 0, (int)s.Length );
 			System.Runtime.InteropServices.Marshal.Copy( fontdata, 0, data, (int)s.Length );
+			var known = new System.Collections.Generic.HashSet<string>();
+			foreach( var f in fonts.Families )
+				known.Add( f.Name );
 			fonts.AddMemoryFont( data, (int)s.Length );
 			s.Close();
-			System.Runtime.InteropServices.Marshal.FreeCoTaskMem( data );
-			// Families[0] is the first family in the collection, not necessarily the one just
-			// added, once more than one font is loaded. Adding the same name twice throws.
-			names.Add( fname, fonts.Families[0] );
+			fontMemory.Add( data );
+			// The family that was not in the collection before this call is the one just added.
+			// Adding the same name twice throws.
+			FontFamily fam = fonts.Families[0];
+			foreach( var f in fonts.Families )
+				if( !known.Contains( f.Name ) )
+					fam = f;
+			names.Add( fname, fam );
 		}
 	}
 }
