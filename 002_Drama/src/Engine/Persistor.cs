@@ -305,7 +305,7 @@ namespace Engine
 		public Context Begin(IStorage s = null) {
 			return new Context {
 				persistor = this,
-				storage = s,
+				storage = s ?? new StringStorage(),
 			};
 		}
 		/// <summary>
@@ -350,15 +350,16 @@ namespace Engine
 			toadd.RemoveRange(0,index.Count);
 			foreach (var ta in toadd) {
 				var obj = ctx.CreateObject(ta);
-				// A type that cannot be created is logged with a '*' prefix and gets no slot, so
-				// later references by position can resolve to the wrong object.
-				if (obj != null) { ctx.index.Add(obj); }
-				else { error.SetAdd("*"+ta); }
+				// A type that cannot be created is logged with a '*' prefix and gets a null slot, so
+				// later references by position stay aligned.
+				ctx.index.Add(obj);
+				if (obj == null) { error.SetAdd("*"+ta); }
 			}
 			// Statics are read before object fields because Save wrote them in that order.
 			foreach (var fi in statics) { ctx.LoadStatic(fi.Key,fi.Value); }// static
 			int wh = 0;
 			foreach (var val in ctx.index) {
+				if (val == null) { wh++; continue; }
 				if (ctx.IsClass(val.GetType())) { ctx.LoadObject(val); }
 				else { error.SetAdd("+"+val.GetType()); }
 				wh++;
