@@ -98,7 +98,7 @@ namespace Engine {
         public static void ImageNoise(Bitmap bitmapImage, int nx = 2, int ny = 2) {
             for (int row = 0; row < bitmapImage.Height; row++) {
                 for (int col = 0; col < bitmapImage.Width; col++) {
-                    Color px = bitmapImage.GetPixel(col + Rand.Rnd(0, nx), row + Rand.Rnd(0, ny));
+                    Color px = bitmapImage.GetPixel(Math.Min(bitmapImage.Width - 1, col + Rand.Rnd(0, nx)), Math.Min(bitmapImage.Height - 1, row + Rand.Rnd(0, ny)));
                     int A = (int)px.A;
                     int R = (int)px.R;
                     int G = (int)px.G;
@@ -112,7 +112,7 @@ namespace Engine {
                     R <<= 6;
                     R = Math.Min(255, R);
                     G = B = R;
-                    bitmapImage.SetPixel(col + R % 4, row + R % 2, Color.FromArgb(A, R, G, B));
+                    bitmapImage.SetPixel(col, row, Color.FromArgb(A, R, G, B));
                 }
             }
         }
@@ -198,9 +198,8 @@ namespace Engine {
             for (int row = 0; row < bitmapImage.Height; row++) {
                 for (int col = 0; col < bitmapImage.Width; col++) {
                     Color c = bitmapImage.GetPixel(col, row);
-                    // Color equality also compares names, so this test can differ from the RGB
-                    // checks used elsewhere.
-                    if (c != Color.Magenta) {
+                    // Pure magenta is compared by RGB, as elsewhere, so the colour key survives.
+                    if (c.R != 255 || c.G != 0 || c.B != 255) {
                         int A = (int)c.A;
                         int R = (int)c.R;
                         int G = (int)c.G;
@@ -229,7 +228,7 @@ namespace Engine {
                 int px = Rand.Rnd(0, bitmapImage.Width - 1),
                     py = Rand.Rnd(0, bitmapImage.Height - 1);
                 Color c = bitmapImage.GetPixel(px, py);
-                if (c != Color.Magenta) {
+                if (c.R != 255 || c.G != 0 || c.B != 255) {
                     int A = (int)c.A;
                     int R = (int)c.R;
                     int G = (int)c.G;
