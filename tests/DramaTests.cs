@@ -72,4 +72,10 @@ public class DramaTests
         Assert.Equal("[x] runs.", Paragraph.Unwrap("!|[x] runs.|", out before, out after, out noSubject));
         Assert.True(before && after && noSubject);
     }
+
+    [Fact]
+    public void LineBreakCutsAWordLongerThanALineWithoutLosingALetter()
+    {
+        Assert.Equal(new[] { "abcd", "efgh", "ij" }, "abcdefghij".LineBreak(4));
+    }
 }

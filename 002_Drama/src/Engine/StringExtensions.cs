@@ -131,14 +131,14 @@ namespace Engine {
 					txt = txt.Substring( q + 1 );
 				} else if( s.Length == max ) {
 					q = s.LastIndexOf( ' ' );
-					// Without a space after position 0 the word is cut hard at max. q is then the
-					// cut point, so the character after the cut survives into the next line.
+					// Without a space after position 0 the word is cut hard at max. q is then one
+					// before the cut point, so the character after the cut survives into the next line.
 					if( q > 0 ) {
 						s = s.Substring( 0, q );
 					} else
-						q = s.Length;
-					// Skipping q + 1 drops the space the line broke on; Math.Min stops it running
-					// past the end when the cut was hard.
+						q = Math.Max( s.Length - 1, 0 );
+					// Skipping q + 1 drops the space the line broke on, or resumes right at the cut
+					// when the cut was hard; Math.Min keeps it within the text.
 					txt = txt.Substring( Math.Min( q + 1, txt.Length ) );
 				} else
 					txt = "";
@@ -159,7 +159,7 @@ namespace Engine {
 				if( q > 0 ) {
 					s = s.Substring( 0, q );
 				} else
-					q = s.Length;
+					q = Math.Max( s.Length - 1, 0 );
 				rem = txt.Substring( Math.Min( q + 1, txt.Length ) );
 			} else
 				rem = "";
