@@ -163,7 +163,7 @@ namespace Engine
 					input = end < input.Length ? input.Substring(end+1) : "";
 					// Map is called before the null test below, so a null map throws here.
 					var r = map(a);
-					if (map == null && tst) return null;
+					if (r == null && tst) return null;
 					result += r;
 					continue; 
 				}
