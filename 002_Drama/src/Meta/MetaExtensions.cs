@@ -141,7 +141,7 @@ namespace Meta
 			public IMeta parent {get {return null;}}
 			public IMeta metaroot{get{return this;}}
 			public string Render(Grammar gmx,IMeta ctx,IList<string> flags,string op,char mode = ' ') {
-				return ToString();
+				return (m == null) ? ToString() : m.ToString();
 			}
 			public IList<string> flags{get{return new List<string>();}}
 			public INode node{get{return n;}}
