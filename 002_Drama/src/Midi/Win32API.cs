@@ -163,10 +163,10 @@ namespace Midi
         public struct HMIDIIN
         {
             /// <summary>
-            /// Handle held as a 32-bit value in a wrapper struct so input and output handles cannot
+            /// Handle held as a pointer-sized value in a wrapper struct so input and output handles cannot
             /// be passed to the wrong function.
             /// </summary>
-            public Int32 handle;
+            public IntPtr handle;
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace Midi
             /// <summary>
             /// Output handle wrapper; layout mirrors HMIDIIN.
             /// </summary>
-            public Int32 handle;
+            public IntPtr handle;
         }
 
         /// <summary>
