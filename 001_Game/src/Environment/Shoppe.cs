@@ -311,7 +311,7 @@ namespace Environment
                 bool first = true;
                 foreach (var typ in order)
                 {
-                    var items = (inventory ?? Equipment.Index.Concat<Equipment>(Equipment.Artefacts)).Where(i => i.cls == typ).ToList();
+                    var items = (inventory ?? Equipment.Index.Concat(Equipment.Artefacts)).Where(i => i.cls == typ).ToList();
                     if (items.Any())
                     {
                         // Tome and artefact sections get maroon headings and no price column.
