@@ -183,7 +183,7 @@ private HashSet<Word>			patt		= new HashSet<Word>();
 private HashSet<Word>			kind		= new HashSet<Word>();
 private HashSet<Word>			inst		= new HashSet<Word>();
 
-private Dictionary<List<Word>,Word> compounds = new Dictionary<List<Word>,Word>();
+private Dictionary<List<Word>,Word> compounds = new Dictionary<List<Word>,Word>(new EnumerableComparer<Word>());
 
 private Word			word;
 private Word			syntax;
@@ -418,7 +418,7 @@ private Word Compound(Word w) { return w; }
 private Word Compound(List<Word> cmp)
 	{
 	if (cmp.Count == 1) return cmp[0];
-	var ret = compounds.Where(o => o.Key.SequenceEqual(cmp)).Select(o => o.Value).FirstOrDefault();
+	var ret = compounds.Get(cmp);
 	if (ret == null)
 		{
 		ret = new Word(this);
