@@ -147,6 +147,8 @@ public class Challenge: IEncounter {
 
 
 	void init_cast(TypeElement g, bool s, bool e, bool b) {
+		// A plain wall has no template, so it keeps the defaults.
+		if (g == null) { cast_self = s; cast_else = e; cast_barrier = b; return; }
 		cast_self = g.DetailBool("cast on self", s);
 		cast_else = g.DetailBool("cast on else", e);
 		cast_barrier = g.DetailBool("cast on barrier", b);
@@ -289,13 +291,7 @@ public class Challenge: IEncounter {
 		res.InitPhoto(at);
 		// Barriers cast on themselves and other barriers, but on nothing else unless the template
 		// says so.
-		if (r.tmpl != null)
-			res.init_cast(r.tmpl, true, false, true);
-		else {
-			res.cast_self = true;
-			res.cast_else = false;
-			res.cast_barrier = true;
-		}
+		res.init_cast(r.tmpl, true, false, true);
 		return res;
 	}
 
