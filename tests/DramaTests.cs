@@ -63,6 +63,7 @@ public class DramaTests
         grammar.they.Add(new Element());
 
         Assert.Equal("They were here. It was late.", paragraph.Render(grammar));
+        Assert.Equal("", Sentence.Parse(""));
     }
 
     [Fact]

@@ -274,6 +274,30 @@ public class NewGameTests
     }
 
     [Fact]
+    public void AtTheDeadlineTheIssueGoesToThePressAndCountsItsArticles()
+    {
+        using (var run = new GameRun())
+        {
+            StartEasyGame(run);
+            run.Probe(() => {
+                var d = AppDomain.CurrentDomain;
+                var reporter = Library.Stock.Avatars[0];
+                reporter.log.Add(new Environment.LogEntry { name = "case", about = Game.World.Markers[0], solution = "A dark night." });
+                reporter.Report();
+                reporter.storyfile.credibility = 500;
+                Game.Player.time = new DateTime(1948, 11, 11, 13, 58, 0);
+                Game.World.Progress();
+                d.SetData("issues", Game.Archive.archive.Count);
+                d.SetData("credibility", Game.Archive.archive[0].credibility);
+                Application.Exit();
+            });
+            Assert.Equal(1, run.Get("issues"));
+            Assert.Equal(5, run.Get("credibility"));
+            Assert.True(run.Exited());
+        }
+    }
+
+    [Fact]
     public void ClosedCasesPrintTheSpecialEditionAndItsRewards()
     {
         using (var run = new GameRun())

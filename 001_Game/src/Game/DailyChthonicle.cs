@@ -545,30 +545,30 @@ namespace Game {
 				AddArticle(head.casefile);
 				if (!head.Ready())
 					unfinished += 20;
+				head.Print();
 				// The headline's sensation counts squared and also scales both side stories. With
 				// no headline the sides count at half.
 				sensational += head.sensational * head.sensational;
 				credibility += head.credibility;
 				sensk = head.sensational;
-				head.Print();
 			} else
 				unfinished += 200;
 			if (side1 != null) {
 				AddArticle(side1.casefile);
 				if (!side1.Ready())
 					unfinished += 5;
+				side1.Print();
 				sensational += (int)(side1.sensational * sensk);
 				credibility += side1.credibility;
-				side1.Print();
 			} else
 				unfinished += 50;
 			if (side2 != null) {
 				AddArticle(side2.casefile);
 				if (!side2.Ready())
 					unfinished += 5;
+				side2.Print();
 				sensational += (int)(side2.sensational * sensk);
 				credibility += side2.credibility;
-				side2.Print();
 			} else
 				unfinished += 200;
 			// Missing panels cost far more than unready ones: 200 for no headline or no second

@@ -692,8 +692,7 @@ public class Sentence : IFact {
 	}
 
 	public static bool Mode(ref string str, char t) {
-		if (str == null) return false;
-		// Throws on an empty string; only null is guarded.
+		if (string.IsNullOrEmpty(str)) return false;
 		if (str[0] == t) {
 			str = str.Substring(1);
 			return true;
@@ -702,7 +701,7 @@ public class Sentence : IFact {
 	}
 
 	public static char Mode(ref string str, char[] t) {
-		if (str == null) return ' ';
+		if (string.IsNullOrEmpty(str)) return ' ';
 		if (t.Contains(str[0])) {
 			char c = str[0];
 			str = str.Substring(1);
